@@ -204,19 +204,19 @@ namespace RENVOBEX
 
         private void btnFB_Click(object sender, RoutedEventArgs e)
         {
-            // Process.Start with a URL hands it to the shell, which opens the default browser; it
-            // can throw if no handler is registered.
-            Process.Start("https://facebook.com/example.product");
+            // UseShellExecute hands the URL to the shell, which opens the default browser; it can
+            // throw if no handler is registered.
+            Process.Start(new ProcessStartInfo("https://facebook.com/example.product") { UseShellExecute = true });
         }
 
         private void btnGP_Click(object sender, RoutedEventArgs e)
         {
-            Process.Start("https://plus.google.com/000000000000000000000");
+            Process.Start(new ProcessStartInfo("https://plus.google.com/000000000000000000000") { UseShellExecute = true });
         }
 
         private void btnVK_Click(object sender, RoutedEventArgs e)
         {
-            Process.Start("https://vk.com/example.product");
+            Process.Start(new ProcessStartInfo("https://vk.com/example.product") { UseShellExecute = true });
         }
     }
 }
