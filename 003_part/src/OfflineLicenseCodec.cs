@@ -209,4 +209,37 @@ internal sealed class OfflineLicenseCodec : ItpLibraryNet.Services.OfflineCodeGe
 
         return result;
     }
+
+    /// <summary>
+    /// Приводит текстовое значение к виду для записи: без разделителя ';' и не длиннее заданного.
+    /// </summary>
+    private static string NormalizeBodyValue(string value, int maxLength)
+    {
+        value = (value ?? string.Empty).Replace(";", string.Empty);
+        return value.Length > maxLength ? value.Substring(0, maxLength) : value;
+    }
+
+    /// <summary>
+    /// Записывает дату; отсутствующая дата записывается пустой строкой.
+    /// </summary>
+    private static string ToDateString(System.Nullable<System.DateTime> date)
+    {
+        return date.HasValue ? date.Value.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture) : string.Empty;
+    }
+
+    /// <summary>
+    /// Читает дату, записанную <see cref="ToDateString" />.
+    /// </summary>
+    private static System.DateTime GetDate(string value)
+    {
+        return System.DateTime.ParseExact(value, "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>
+    /// Читает дату, которой может не быть.
+    /// </summary>
+    private static System.Nullable<System.DateTime> GetDateNullable(string value)
+    {
+        return string.IsNullOrEmpty(value) ? (System.Nullable<System.DateTime>)null : OfflineLicenseCodec.GetDate(value);
+    }
 }
