@@ -93,6 +93,7 @@ namespace RENVOBEX
         public MainWindow()
         {
             InitializeComponent();
+            Application.Current.DispatcherUnhandledException += App_DispatcherUnhandledException;
 
             Title = "Mask Surf Everything" + " " + "2.0";
 
@@ -169,10 +170,12 @@ namespace RENVOBEX
                 IS_key.SetValue("Version", "2.0");
             }
 
-            // This check only shows a message; startup continues after it.
+            // Another copy is running: this one shuts down before it can touch that copy's Tor.
             if (!RunMutex.WaitOne(TimeSpan.Zero, true))
             {
                 MessageBox.Show(GetTranslation("Already running", "Messages"));
+                Application.Current.Shutdown();
+                return;
             }
             //check if another copy or any uncompatible software is running
             List<String> approvedProcesses = new List<String>();
@@ -202,11 +205,6 @@ namespace RENVOBEX
             IPsColumn.Width = 40;
             dgCountriesList.Columns.Add(CountryColumn);
             dgCountriesList.Columns.Add(IPsColumn);
-
-            for (int i = 0; i < Properties.Settings.Default.SelectedCountriesList.Count; i++)
-            {
-                lbSelectedCountries.Items.Add(Properties.Settings.Default.SelectedCountriesList[i]);
-            }
 
             dgNetworkMap.ItemsSource = Tor.NetworkMap;
             NetworkListCountry.Binding = new Binding("CountryCode");
@@ -248,6 +246,8 @@ namespace RENVOBEX
             SetWaitingState();
             // Tor starts on its own thread. LaunchTor shows a message box if tor.exe is missing.
             new Thread(LaunchTor) { Name = "Launch Tor thread" }.Start();
+            // Runs once the window is up; a failed download ends in App_DispatcherUnhandledException.
+            Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, (Action)CheckUpdates);
 
             //nfapinet
             //Init
@@ -1117,7 +1117,7 @@ namespace RENVOBEX
             this.Dispatcher.Invoke((Action)(() => { SetWaitingState(); }));
 
             //Присвоит вкладышу "Защита" значок ожидания, деактивирует все лежащие на нем кнопки
-            string newTorrc = "SocksPort 9050 \x23 what port to open for local application connections\r\nSocksListenAddress 127.0.0.1 \x23 accept connections only from localhost\r\nControlPort 9051\r\nClientOnly 1 \x23\x23Tor as client only\r\nHashedControlPassword 16:HASHED_CONTROL_PASSWORD_PLACEHOLDER\r\nMaxCircuitDirtiness 1800 \x23\x23circuit reuse time\r\nNewCircuitPeriod 1800 \x23\x23circuit using time\r\nWarnUnsafeSocks 0\r\nDNSPort 53\r\nStrictNodes 1\r\nExitNodes {US},{SE},{NL}\r\n";
+            string newTorrc = "SocksPort 9050 \x23 what port to open for local application connections\r\nSocksListenAddress 127.0.0.1 \x23 accept connections only from localhost\r\nControlPort 9051\r\nClientOnly 1 \x23\x23Tor as client only\r\nHashedControlPassword " + Tor.HashedControlPassword + "\r\nMaxCircuitDirtiness 1800 \x23\x23circuit reuse time\r\nNewCircuitPeriod 1800 \x23\x23circuit using time\r\nWarnUnsafeSocks 0\r\nDNSPort 53\r\nStrictNodes 1\r\nExitNodes {US},{SE},{NL}\r\n";
             // The current torrc is held only in this local until it is written back below. The
             // temporary config sets its own SocksPort 9050, ControlPort 9051 and DNSPort 53,
             // whatever TorCommPort is. \x23 is '#', which starts a comment in torrc.
@@ -1275,6 +1275,10 @@ namespace RENVOBEX
         #region ProgramListKeyDelete
         private void ProgramsList_KeyDown(object sender, KeyEventArgs e)
         {
+            if (e.Key == Key.Delete)
+            {
+                RemoveProgram(sender, e);
+            }
         }
         #endregion
 
@@ -1305,6 +1309,9 @@ namespace RENVOBEX
             StringBuilder active = new StringBuilder();
             StringBuilder all = new StringBuilder();
             Tor.WorkCountriesList.Clear();
+            Tor.ExitListNames.Clear();
+            Tor.ExitListIPs.Clear();
+            this.Dispatcher.Invoke((Action)(() => { Tor.ExitCountriesList.Clear(); }));
             // When no control connection can be opened, nothing is done and the progress bar keeps
             // running.
             if (hasSock)
@@ -1434,7 +1441,7 @@ namespace RENVOBEX
                 this.Dispatcher.Invoke((Action)(() => { pbProgress.Value = 100; pbProgress.BeginAnimation(ProgressBar.ValueProperty, null); }));
                 this.Dispatcher.Invoke((Action)(() => { dgCountriesList.Items.Refresh(); }));
 
-                dgCountriesList.Items.SortDescriptions.Clear();
+                this.Dispatcher.Invoke((Action)(() => { dgCountriesList.Items.SortDescriptions.Clear(); }));
 
                 string propertyName = "Number";
                 // Countries with the most exit relays come first.
@@ -1773,7 +1780,7 @@ namespace RENVOBEX
                 SpeedLimit = 0.2;
             }
             IEnumerable<Router> SlowRouters;
-            if (bIsFreeBandwidthSpeed == true)
+            if (bIsFreeBandwidthSpeed != true)
             {
                 // For 0.5 the threshold is 0.5 * 1024 * 1024 = 524288, compared with
                 // BandwidthAverage.
@@ -1882,17 +1889,28 @@ namespace RENVOBEX
 
         private void MinimizeToTray(object sender, RoutedEventArgs e)
         {
+            System.Windows.Forms.NotifyIcon trayIcon = new System.Windows.Forms.NotifyIcon();
+            trayIcon.Icon = new System.Drawing.Icon(Assembly.GetExecutingAssembly().GetManifestResourceStream("RENVOBEX.Resources.AnonymityStatusOK.ico"));
+            trayIcon.Text = Title;
+            trayIcon.DoubleClick += (s, args) =>
+            {
+                trayIcon.Dispose();
+                Show();
+                Activate();
+            };
+            trayIcon.Visible = true;
+            Hide();
         }
 
         private void GoToSupport(object sender, RoutedEventArgs e)
         {
             if (Properties.Settings.Default.CurrentAppLanguage == "Русский")
             {
-                Process.Start("http://support.example/?language=Russian");
+                Process.Start(new ProcessStartInfo("http://support.example/?language=Russian") { UseShellExecute = true });
             }
             else
             {
-                Process.Start("http://support.example");
+                Process.Start(new ProcessStartInfo("http://support.example") { UseShellExecute = true });
             }
         }
 
@@ -2034,23 +2052,23 @@ namespace RENVOBEX
                     MessageBox.Show(GetTranslation("Invalid port number", "Messages"));
                 }
             }
-            cbBandwidth.Text = Properties.Settings.Default.RelayBandwidth.ToString();
-            if (Properties.Settings.Default.RelayIsExit)
+            Properties.Settings.Default.RelayBandwidth = Convert.ToInt32(cbBandwidth.Text);
+            if (cbExitRelay.IsChecked == true)
             {
-                cbExitRelay.IsChecked = true;
+                Properties.Settings.Default.RelayIsExit = true;
             }
             else
             {
-                cbExitRelay.IsChecked = false;
+                Properties.Settings.Default.RelayIsExit = false;
             }
-            tbBridgeAddress.Text = Properties.Settings.Default.RelayBridgeAddress;
-            if (Properties.Settings.Default.RelayBridgeAddressDistribute)
+            Properties.Settings.Default.RelayBridgeAddress = tbBridgeAddress.Text;
+            if (cbBridgeDistribute.IsChecked == true)
             {
-                cbBridgeDistribute.IsChecked = true;
+                Properties.Settings.Default.RelayBridgeAddressDistribute = true;
             }
             else
             {
-                cbBridgeDistribute.IsChecked = false;
+                Properties.Settings.Default.RelayBridgeAddressDistribute = false;
             }
             Properties.Settings.Default.Save();
             string torrc = Tor.ReadTorrc();
@@ -2135,14 +2153,13 @@ namespace RENVOBEX
 
                 //Порты для ислользования, прописывая в torrc string port.
                 string port = Properties.Settings.Default.RelayPort.ToString();
-                // A number's string is never empty, so an unset port is written as 0. The same
-                // holds for the DirPort value below.
+                // An unset port, 0, falls back to 443; the DirPort value below falls back to 9030.
                 string tmpport = "ORPort ";
-                tmpport += port;
-                if (String.IsNullOrWhiteSpace(port))
+                if (Properties.Settings.Default.RelayPort == 0)
                 {
                     port = "443";
                 }
+                tmpport += port;
                 int index3 = torrc.IndexOf("ORPort");
                 if (index3 != -1)
                 {
@@ -2162,11 +2179,11 @@ namespace RENVOBEX
 
                 string dirport = Properties.Settings.Default.RelayDirectoryPort.ToString();
                 string tmpdirport = "DirPort ";
-                tmpdirport += dirport;
-                if (String.IsNullOrWhiteSpace(dirport))
+                if (Properties.Settings.Default.RelayDirectoryPort == 0)
                 {
                     dirport = "9030";
                 }
+                tmpdirport += dirport;
                 int index4 = torrc.IndexOf("DirPort");
                 if (index4 != -1)
                 {
@@ -2208,7 +2225,7 @@ namespace RENVOBEX
                         }
                     }
                 }
-                else if (Properties.Settings.Default.RelayIsExit == false && Properties.Settings.Default.TorModeRadio == 1)
+                else if (Properties.Settings.Default.RelayIsExit == true && Properties.Settings.Default.TorModeRadio == 1)
                 {
                     int index5 = torrc.IndexOf("ExitPolicy");
                     if (index5 != -1)
@@ -2249,11 +2266,8 @@ namespace RENVOBEX
                     }
                     else
                     {
-                        if (!String.IsNullOrWhiteSpace(email))
-                        {
-                            torrc += tmpband1;
-                            torrc += "\r\n";
-                        }
+                        torrc += tmpband1;
+                        torrc += "\r\n";
                     }
 
                     index = torrc.IndexOf("RelayBandwidthBurst");
@@ -2268,11 +2282,8 @@ namespace RENVOBEX
                     }
                     else
                     {
-                        if (!String.IsNullOrWhiteSpace(email))
-                        {
-                            torrc += tmpband2;
-                            torrc += "\r\n";
-                        }
+                        torrc += tmpband2;
+                        torrc += "\r\n";
                     }
                 }
                 //Присваивает новый текст в torrc в зависимости от выбранного режима.
@@ -2396,7 +2407,7 @@ namespace RENVOBEX
                     }
                     else
                     {
-                        torrc += "ClientOnly 1\r\n";
+                        torrc += "\r\nClientOnly 1\r\n";
                     }
                 }
             }
@@ -2444,6 +2455,11 @@ namespace RENVOBEX
                 MessageBox.Show(GetTranslation("Tor not found", "Messages"));
                 return;
             }
+            // On the first start there is no torrc yet, and Tor can't start without one.
+            if (!File.Exists(Tor.TorrcPath))
+            {
+                Tor.WriteTorrc(Tor.DefaultTorrc);
+            }
             StringBuilder Args = new StringBuilder();
             // Tor reads its config from torrc in the user's roaming application data folder. The
             // quotes keep a path that contains spaces in one argument.
@@ -2485,7 +2501,8 @@ namespace RENVOBEX
             }
             finally
             {
-                processCrypto.Dispose();
+                // Kept, not disposed: disposing the process would end the reading of its output.
+                TorProcess = processCrypto;
             }
         }
 
@@ -2931,7 +2948,6 @@ namespace RENVOBEX
                         UpdWnd.tbUpdateMessage.Text = GetTranslation("Optional update", "Update dialog");
                     }
                     UpdWnd.tbUpdateDownloadLatestLink.Text = latest_dwl_value;
-                    UpdWnd.tbUpdateVersionArchiveLink.Text = "http://";
                     UpdWnd.Show();
                 }
 

@@ -79,10 +79,7 @@ namespace RENVOBEX
                 int iCommPort = Convert.ToInt32(tbCommPort.Text);
                 if (iCommPort > 0 && iCommPort < 65536)
                 {
-                    // The cast to short wraps values above 32767 to negative numbers. For example,
-                    // 40000 is stored as -25536, and the SocksPort line below is built from that
-                    // stored value.
-                    RENVOBEX.Properties.Settings.Default.TorCommPort = (short)iCommPort;
+                    RENVOBEX.Properties.Settings.Default.TorCommPort = iCommPort;
                 }
                 else
                 {
@@ -192,12 +189,14 @@ namespace RENVOBEX
                     iParamLocation2 = sbit.ToString().IndexOf("\r\n", iParamLocation);
                     if (iParamLocation2 > 0)
                     {
-                        // The bridge text box replaces everything from "Bridge " up to the CRLF,
-                        // so the box must hold the whole line, including the Bridge keyword. A
-                        // Bridge line is only rewritten here; none is added when the file has
-                        // none.
-                        sbit.Replace(sbit.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), tbBridgeAddress.Text);
+                        // The Bridge line is rewritten from "Bridge " up to the CRLF with the
+                        // address in the box; a file without one gets a new Bridge line.
+                        sbit.Replace(sbit.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "Bridge " + tbBridgeAddress.Text);
                     }
+                }
+                else
+                {
+                    sbit.AppendLine("Bridge " + tbBridgeAddress.Text);
                 }
                 RENVOBEX.Properties.Settings.Default.UseBridgeAddress = tbBridgeAddress.Text;
             }
@@ -354,9 +353,7 @@ namespace RENVOBEX
                 int iProxyPort = Convert.ToInt32(tbPort.Text);
                 if (iProxyPort > 0 && iProxyPort < 65536)
                 {
-                    // The same short cast applies here: proxy ports above 32767 are stored as
-                    // negative numbers.
-                    RENVOBEX.Properties.Settings.Default.ProxyPort = (short)iProxyPort;
+                    RENVOBEX.Properties.Settings.Default.ProxyPort = iProxyPort;
                 }
             }
             if (!string.IsNullOrWhiteSpace(tbUsername.Text))
@@ -488,7 +485,7 @@ namespace RENVOBEX
                     int iProxyPort = Convert.ToInt32(tbPort.Text);
                     if (iProxyPort > 0 && iProxyPort < 65536)
                     {
-                        RENVOBEX.Properties.Settings.Default.ProxyPort = (short)iProxyPort;
+                        RENVOBEX.Properties.Settings.Default.ProxyPort = iProxyPort;
                         // AppendLine ends the proxy line with a CRLF, and the AppendLine into sbit
                         // adds another. The result is "HTTPProxy host:8080" followed by a blank
                         // line.
@@ -826,8 +823,6 @@ namespace RENVOBEX
                     rbtnHTTPSprotocol.IsChecked = false;
                     rbtnSOCKS4protocol.IsChecked = false;
                     rbtnSOCKS5protocol.IsChecked = true;
-                    tbUsername.IsEnabled = false;
-                    tbPassword.IsEnabled = false;
                     break;
 
                 // An unknown stored index falls back to HTTP.
@@ -1056,7 +1051,7 @@ namespace RENVOBEX
             System.Windows.Media.Animation.DoubleAnimation doubleanimation = new System.Windows.Media.Animation.DoubleAnimation(100.0, duration);
             doubleanimation.RepeatBehavior = System.Windows.Media.Animation.RepeatBehavior.Forever;
 
-            pbCheckDirectAccess.BeginAnimation(System.Windows.Controls.Primitives.ProgressBar.ValueProperty, doubleanimation);
+            pbCheckDirectAccess.BeginAnimation(System.Windows.Controls.ProgressBar.ValueProperty, doubleanimation);
 
             SetCheckStatus(CheckStatus.Wait, imgDirectAccessStatus);
 
@@ -1153,7 +1148,7 @@ namespace RENVOBEX
             System.Windows.Media.Animation.DoubleAnimation doubleanimation = new System.Windows.Media.Animation.DoubleAnimation(100.0, duration);
             doubleanimation.RepeatBehavior = System.Windows.Media.Animation.RepeatBehavior.Forever;
 
-            pbCheckAnonAccess.BeginAnimation(System.Windows.Controls.Primitives.ProgressBar.ValueProperty, doubleanimation);
+            pbCheckAnonAccess.BeginAnimation(System.Windows.Controls.ProgressBar.ValueProperty, doubleanimation);
 
             SetCheckStatus(CheckStatus.Wait, imgAnonAccessStatus);
 
@@ -1239,6 +1234,7 @@ namespace RENVOBEX
                     var path = item;
                     RENVOBEX.Properties.Settings.Default.ProgramsPaths.Add(path);
                 }
+                RENVOBEX.Properties.Settings.Default.ProgramsInList = ProgrNames.Count;
 
 
                 foreach (string item in CountriesSelected)
@@ -1259,15 +1255,7 @@ namespace RENVOBEX
 
 
             //recreate torrc file
-            string torrcmse = "SocksPort 9050 # what port to open for local application connections\r\n" +
-                "SocksListenAddress 127.0.0.1 # accept connections only from localhost\r\n" +
-                "ControlPort 9051\r\n" +
-                "ClientOnly 1 ##Tor as client only\r\n" +
-                "HashedControlPassword 16:201B057720B67CA3600EE101BE53C061D0C20DDD49C3DFC29E4EDE8F0F\r\n" +
-                "MaxCircuitDirtiness 1800 ##circuit reuse time\r\n" +
-                "NewCircuitPeriod 1800 ##circuit using time\r\n" +
-                "WarnUnsafeSocks 0\r\n" +
-                "DNSPort 53\r\n";
+            string torrcmse = Tor.DefaultTorrc;
             // This overwrites torrc entirely, dropping any bridge or proxy lines. The SocksPort
             // 9050 and DNSPort 53 lines match the reset settings. Every line ends in CRLF, which
             // the key lookups in btnOptionsApply_Click rely on.
@@ -1290,7 +1278,7 @@ namespace RENVOBEX
             // settles on the base value of 100.
             pbCheckDirectAccess.Value = 100;
 
-            pbCheckDirectAccess.BeginAnimation(System.Windows.Controls.Primitives.ProgressBar.ValueProperty, null);
+            pbCheckDirectAccess.BeginAnimation(System.Windows.Controls.ProgressBar.ValueProperty, null);
             SetCheckStatus(CheckStatus.OK, imgDirectAccessStatus);
         }
 
@@ -1298,7 +1286,7 @@ namespace RENVOBEX
         {
             pbCheckDirectAccess.Value = 100;
 
-            pbCheckDirectAccess.BeginAnimation(System.Windows.Controls.Primitives.ProgressBar.ValueProperty, null);
+            pbCheckDirectAccess.BeginAnimation(System.Windows.Controls.ProgressBar.ValueProperty, null);
             SetCheckStatus(CheckStatus.Broken, imgDirectAccessStatus);
         }
 
@@ -1306,7 +1294,7 @@ namespace RENVOBEX
         {
             pbCheckAnonAccess.Value = 100;
 
-            pbCheckAnonAccess.BeginAnimation(System.Windows.Controls.Primitives.ProgressBar.ValueProperty, null);
+            pbCheckAnonAccess.BeginAnimation(System.Windows.Controls.ProgressBar.ValueProperty, null);
             SetCheckStatus(CheckStatus.Broken, imgAnonAccessStatus);
         }
 
@@ -1314,7 +1302,7 @@ namespace RENVOBEX
         {
             pbCheckAnonAccess.Value = 100;
 
-            pbCheckAnonAccess.BeginAnimation(System.Windows.Controls.Primitives.ProgressBar.ValueProperty, null);
+            pbCheckAnonAccess.BeginAnimation(System.Windows.Controls.ProgressBar.ValueProperty, null);
             SetCheckStatus(CheckStatus.OK, imgAnonAccessStatus);
         }
 
