@@ -1117,7 +1117,7 @@ namespace RENVOBEX
             this.Dispatcher.Invoke((Action)(() => { SetWaitingState(); }));
 
             //Присвоит вкладышу "Защита" значок ожидания, деактивирует все лежащие на нем кнопки
-            string newTorrc = "SocksPort 9050 \x23 what port to open for local application connections\r\nSocksListenAddress 127.0.0.1 \x23 accept connections only from localhost\r\nControlPort 9051\r\nClientOnly 1 \x23\x23Tor as client only\r\nHashedControlPassword " + Tor.HashedControlPassword + "\r\nMaxCircuitDirtiness 1800 \x23\x23circuit reuse time\r\nNewCircuitPeriod 1800 \x23\x23circuit using time\r\nWarnUnsafeSocks 0\r\nDNSPort 53\r\nStrictNodes 1\r\nExitNodes {US},{SE},{NL}\r\n";
+            string newTorrc = "SocksPort 9050 \x23 what port to open for local application connections\r\nSocksListenAddress 127.0.0.1 \x23 accept connections only from localhost\r\nControlPort 9051\r\nClientOnly 1 \x23\x23Tor as client only\r\nHashedControlPassword " + Tor.HashedControlPassword + "\r\nMaxCircuitDirtiness 1800 \x23\x23circuit reuse time\r\nNewCircuitPeriod 1800 \x23\x23circuit using time\r\nWarnUnsafeSocks 0\r\nUseMicrodescriptors 0\r\nDNSPort 53\r\nStrictNodes 1\r\nExitNodes {US},{SE},{NL}\r\n";
             // The current torrc is held only in this local until it is written back below. The
             // temporary config sets its own SocksPort 9050, ControlPort 9051 and DNSPort 53,
             // whatever TorCommPort is. \x23 is '#', which starts a comment in torrc.
@@ -1324,16 +1324,21 @@ namespace RENVOBEX
                 string[] tmpstr = rv.ToString().Split('\n');
                 for (int i = 0; i < tmpstr.Length; i++)
                 {
-                    // Only lines starting with 'r' open a relay entry. The line after it carries
-                    // the flags, which is why the exit check reads tmpstr[i + 1].
+                    // Only lines starting with 'r' open a relay entry. Its flags are on its "s"
+                    // line, after any "a" lines (IPv6 addresses).
                     if (tmpstr[i].ElementAt(0) == 'r')
                     {
                         if (i < tmpstr.Length - 1)
                         {
-                            string flags = tmpstr[i + 1].ToString();
+                            int s = i + 1;
+                            while (s < tmpstr.Length - 1 && tmpstr[s].StartsWith("a "))
+                            {
+                                s++;
+                            }
+                            string flags = tmpstr[s].ToString();
 
                             //Отсекаем узлы без флага exit
-                            if (tmpstr[i + 1].Contains("Exit"))
+                            if (flags.Split().Contains("Exit"))
                             {
                                 // Split() with no arguments splits on any whitespace. An "r" line
                                 // reads "r nickname identity digest date time IP ORPort DirPort",
@@ -2513,9 +2518,10 @@ namespace RENVOBEX
             // Each line replaces the previous content of strTorLogEntry. e.Data is null when the
             // stream ends, which adds an empty line.
             strTorLogEntry.AppendLine(e.Data);
-            // The waiting state ends on the line containing "Bootstrapped 100%: Done". Until then,
+            // The waiting state ends on the line containing "Bootstrapped 100%" (older Tor prints
+            // "Bootstrapped 100%: Done", Tor 0.4 "Bootstrapped 100% (done): Done"). Until then,
             // the buttons disabled by SetWaitingState stay disabled.
-            if (strTorLogEntry.ToString().Contains("Bootstrapped 100%: Done"))
+            if (strTorLogEntry.ToString().Contains("Bootstrapped 100%"))
             {
                 this.Dispatcher.Invoke((Action)(() => { RemoveWaitingState(); }));
                 this.Dispatcher.Invoke((Action)(() =>
@@ -2531,7 +2537,7 @@ namespace RENVOBEX
             }
 
             //Если Tor не может выбрать exit, удаляем ExcludeNodes из torrc и перезагружаем конфигурацию.
-            if (strTorLogEntry.ToString().Contains("No specified exit routers seem to be running, and StrictNodes is set: can't choose an exit.") || strTorLogEntry.ToString().Contains("failed to choose an exit server"))
+            if (strTorLogEntry.ToString().Contains("No specified exit routers seem to be running, and StrictNodes is set: can't choose an exit.") || strTorLogEntry.ToString().IndexOf("failed to choose an exit server", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 //remove ExcludeNodes
                 StringBuilder strTorrc = new StringBuilder();
@@ -3594,7 +3600,7 @@ namespace RENVOBEX
                 // CircuitID is the text before "BUILT", including the space in front of it. It is
                 // used only when App.IsStringDigits accepts it; otherwise ID stays 0.
                 String CircuitID = tstr.Substring(0, index1);
-                int index2 = tstr.IndexOf(" PURPOSE");
+                int index2 = tstr.IndexOf(' ', index1 + 6);
                 // If no hop has a known nonzero bandwidth, the circuit shows this start value as
                 // its minimum.
                 UInt64 minBandWidth = 1000000000;
@@ -3605,9 +3611,9 @@ namespace RENVOBEX
                     {
                         CurrentCircuit.ID = Convert.ToInt32(CircuitID);
                     }
-                    // The path is everything before " PURPOSE", with a comma added so every hop,
-                    // the last one included, ends in a comma. Example: "7 BUILT
-                    // $FP1~r1,$FP2~r2,$FP3~r3," gives the hops "$FP1~r1", "$FP2~r2" and "$FP3~r3".
+                    // The path ends at the first space after "BUILT " (before BUILD_FLAGS or PURPOSE),
+                    // with a comma added so every hop, the last one included, ends in a comma. Example:
+                    // "7 BUILT $FP1~r1,$FP2~r2,$FP3~r3," gives the hops "$FP1~r1", "$FP2~r2" and "$FP3~r3".
                     string tmpstr2 = tstr.Remove(index2, tstr.Length - index2);
                     tmpstr2 += ",";
                     do
@@ -3738,7 +3744,7 @@ namespace RENVOBEX
                 }
                 int index1 = tstr.IndexOf("BUILT");
                 String CircuitID = tstr.Substring(0, index1);
-                int index2 = tstr.IndexOf(" PURPOSE");
+                int index2 = tstr.IndexOf(' ', index1 + 6);
                 // Starting at 0, the minimum stays 0 unless the entry's bandwidth is known,
                 // because middle and exit can only lower a nonzero value.
                 UInt64 minBandWidth = 0;

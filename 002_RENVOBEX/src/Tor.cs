@@ -33,6 +33,7 @@ namespace RENVOBEX
                 "MaxCircuitDirtiness 1800 ##circuit reuse time\r\n" +
                 "NewCircuitPeriod 1800 ##circuit using time\r\n" +
                 "WarnUnsafeSocks 0\r\n" +
+                "UseMicrodescriptors 0\r\n" +
                 "DNSPort 53\r\n";
 
         public static List<Router> NetworkMap = new List<Router>();
