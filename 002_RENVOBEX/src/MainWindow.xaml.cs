@@ -54,6 +54,11 @@ namespace RENVOBEX
         }
         string AllCountriesCodes;
         bool bStartInitialization;
+        /// <summary>
+        /// Set when the constructor shuts a copy down before it starts Tor and the driver, so
+        /// Window_Closing leaves Tor and the driver of the running copy alone.
+        /// </summary>
+        bool bShutDownAtStart;
         public static Language CurrentLanguage;
         StringBuilder strTorLogEntry = new StringBuilder();
 
@@ -94,6 +99,9 @@ namespace RENVOBEX
         {
             InitializeComponent();
             Application.Current.DispatcherUnhandledException += App_DispatcherUnhandledException;
+            // lang\, Tor\tor.exe and the Run-key value are found from the program's own folder,
+            // whatever folder the program was started from.
+            Environment.CurrentDirectory = AppContext.BaseDirectory;
 
             Title = "Mask Surf Everything" + " " + "2.0";
 
@@ -101,14 +109,16 @@ namespace RENVOBEX
             if (!IntelliProtectorService.IntelliProtector.Init())
             {
                 MessageBox.Show("Cannot load protector module");
+                bShutDownAtStart = true;
                 Application.Current.Shutdown();
+                return;
             }
 
             //Load and setup xml language file
             String CurLangPath = System.Environment.CurrentDirectory;
             CurLangPath += "\\lang\\";
             // The stored language is a display name. Each of the four maps to a file in the lang
-            // folder under the current directory; "Italiano", for example, gives
+            // folder under the program's folder; "Italiano", for example, gives
             // "lang\Italian.xml". An empty setting means English.
             if (Properties.Settings.Default.CurrentAppLanguage == "English")
             {
@@ -174,6 +184,7 @@ namespace RENVOBEX
             if (!RunMutex.WaitOne(TimeSpan.Zero, true))
             {
                 MessageBox.Show(GetTranslation("Already running", "Messages"));
+                bShutDownAtStart = true;
                 Application.Current.Shutdown();
                 return;
             }
@@ -185,7 +196,9 @@ namespace RENVOBEX
             foreach (Process s in approvedMask)
             {
                 MessageBox.Show(GetTranslation("Other Mask Surf already running", "Messages"));
+                bShutDownAtStart = true;
                 Application.Current.Shutdown();
+                return;
             }
 
             StringBuilder LogPath = new StringBuilder(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
@@ -1076,7 +1089,7 @@ namespace RENVOBEX
 
             // The scanner starts before the browser, so processes it starts later under the same
             // name are also passed to the driver.
-            new Thread(ProcessScanner) { Name = "ProcessScanner thread" }.Start(ProcessName);   //запускает сканер запущенных процессов с именем ProcessName 
+            new Thread(ProcessScanner) { Name = "ProcessScanner thread", IsBackground = true }.Start(ProcessName);   //запускает сканер запущенных процессов с именем ProcessName 
             // The test page address gets a language suffix for Russian, Italian and Arabic; other
             // languages use it unchanged.
             if (Properties.Settings.Default.CurrentAppLanguage == "Русский")
@@ -1259,7 +1272,7 @@ namespace RENVOBEX
 
                 // As with the IP test, the scanner starts before the program so its later
                 // processes with the same name are also redirected.
-                new Thread(ProcessScanner) { Name = "ProcessScanner thread" }.Start(ProcessName);
+                new Thread(ProcessScanner) { Name = "ProcessScanner thread", IsBackground = true }.Start(ProcessName);
 
                 ProcessStartInfo procInfo = new ProcessStartInfo();
                 procInfo.FileName = launchProg.Path;
@@ -1494,6 +1507,8 @@ namespace RENVOBEX
             {
                 return;
             }
+            Properties.Settings.Default.CountriesListRadioExclude = rbtnListModeExclude.IsChecked == true;
+            Properties.Settings.Default.Save();
             StringBuilder strTorrc = new StringBuilder();
             StringBuilder CountryCodesList = new StringBuilder();
             strTorrc.Append(Tor.ReadTorrc());
@@ -1619,6 +1634,7 @@ namespace RENVOBEX
                 }
                 string torrcNoExits = strTorrc.ToString();
                 Tor.WriteTorrc(torrcNoExits);
+                Tor.SendReload();
                 lbSelectedCountries.Items.Clear();
                 Properties.Settings.Default.SelectedCountriesList.Clear();
                 Properties.Settings.Default.Save();
@@ -1663,16 +1679,7 @@ namespace RENVOBEX
                 //если всё уже было запущено, продолжаем скорость
                 if (!string.IsNullOrWhiteSpace(cbSpeedSettings.Text))
                 {
-                    if (cbSpeedSettings.Text.IndexOf('.') != -1)
-                    {
-                        string tmpstr = cbSpeedSettings.Text;
-                        tmpstr = tmpstr.Replace('.', ',');
-                        SpeedLimit = Convert.ToDouble(tmpstr);
-                    }
-                    else
-                    {
-                        SpeedLimit = Convert.ToDouble(cbSpeedSettings.Text);
-                    }
+                    SpeedLimit = Convert.ToDouble(cbSpeedSettings.Text, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -1778,7 +1785,7 @@ namespace RENVOBEX
             this.Dispatcher.Invoke((Action)(() => { bIsFreeBandwidthSpeed = rbtnFreeBandwidthSpeed.IsChecked; }));
             if (!string.IsNullOrWhiteSpace(SpeedSettngs))
             {
-                SpeedLimit = Convert.ToDouble(SpeedSettngs);
+                SpeedLimit = Convert.ToDouble(SpeedSettngs, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -2395,9 +2402,9 @@ namespace RENVOBEX
             else
             {
                 // Client mode starts again from the torrc on disk, so nothing built above is used
-                // here. Trim also removes the final line break.
+                // here. The trimmed text gets its final line break back, so every line ends in CRLF.
                 torrc = Tor.ReadTorrc();
-                torrc = torrc.Trim();
+                torrc = torrc.Trim() + "\r\n";
                 if (torrc.IndexOf("ClientOnly 1") == -1)
                 {
                     int index = torrc.IndexOf("ClientOnly");
@@ -2412,7 +2419,7 @@ namespace RENVOBEX
                     }
                     else
                     {
-                        torrc += "\r\nClientOnly 1\r\n";
+                        torrc += "ClientOnly 1\r\n";
                     }
                 }
             }
@@ -2432,9 +2439,8 @@ namespace RENVOBEX
             Nullable<bool> result = dlg.ShowDialog();
             if (result == true)
             {
-                // The second argument is true, so saving to an existing file adds the log after
-                // its old content.
-                using (StreamWriter Writer = new StreamWriter(dlg.FileName, true))
+                // The second argument is false, so an existing file is replaced.
+                using (StreamWriter Writer = new StreamWriter(dlg.FileName, false))
                 {
                     Writer.Write(tbTorLog.Text);
                 }
@@ -2453,8 +2459,6 @@ namespace RENVOBEX
             processPath.Append(System.IO.Directory.GetCurrentDirectory());
             processPath.Append(@"\Tor\tor.exe");
 
-            // tor.exe is looked for under the process's current directory, not the executable's
-            // folder. Starting from another working directory therefore shows "Tor not found".
             if (!File.Exists(processPath.ToString()))
             {
                 MessageBox.Show(GetTranslation("Tor not found", "Messages"));
@@ -2575,7 +2579,8 @@ namespace RENVOBEX
                 // No reload happens here. The program shuts down, and the cleaned torrc is used on
                 // the next start.
                 MessageBox.Show("Restart");
-                Application.Current.Shutdown();
+                // Shutdown belongs to the UI thread; this handler runs on the thread reading Tor's output.
+                this.Dispatcher.Invoke((Action)(() => { Application.Current.Shutdown(); }));
             }
             this.Dispatcher.Invoke((Action)(() =>
             {
@@ -2717,6 +2722,10 @@ namespace RENVOBEX
         {
             //При закрытии окна сохраняет настройки.
             Properties.Settings.Default.Save();
+            if (bShutDownAtStart)
+            {
+                return;
+            }
 
             //Завершение работы анонимного Tor`а и NetFilter.
             List<String> approvedProcesses = new List<String>();
@@ -2727,8 +2736,8 @@ namespace RENVOBEX
             {
                 s.Kill();
             }
-            // nf_free pairs with nf_init in the constructor and runs on every close, whether or
-            // not nf_init succeeded.
+            // nf_free pairs with nf_init in the constructor and runs on every close past the start
+            // checks, whether or not nf_init succeeded.
             NFAPI.nf_free();
         }
 

@@ -231,8 +231,8 @@ namespace RENVOBEX
             //diplsay language switch
             if (!string.IsNullOrWhiteSpace(cbLanguage.Text))
             {
-                // Language files are looked for under "lang" in the current working directory, not
-                // necessarily the executable's folder.
+                // Language files are looked for under "lang" in the current directory, which the
+                // main window sets to the program's folder.
                 string RootPath = System.Environment.CurrentDirectory;
                 RootPath += "\\lang\\";
 
@@ -297,8 +297,7 @@ namespace RENVOBEX
             if (cbStartup.IsChecked == true)
             {
                 RENVOBEX.Properties.Settings.Default.RunOnStartup = true;
-                // The Run entry points to renvobex.exe in the current working directory. Starting the
-                // program from another directory records a different path.
+                // The Run entry points to renvobex.exe in the current directory, the program's folder.
                 string RootPath = Directory.GetCurrentDirectory();
                 RootPath += "\\renvobex.exe";
                 RegistryKey rKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
