@@ -207,6 +207,7 @@ namespace RENVOBEX
             {
                 Directory.CreateDirectory(LogPath.ToString());
             }
+            App.IsLogging = Properties.Settings.Default.bLogging;
             lcPrograms.ItemsSource = ProgramsCollection;
 
             dgCountriesList.ItemsSource = Tor.ExitCountriesList;
@@ -284,6 +285,8 @@ namespace RENVOBEX
                     strRedirectTo += "9050";
                 }
                 this.EventHandler.redirectTo = NFUtil.stringToAddress(strRedirectTo).Serialize();
+                // DNS datagrams reach udpSend, which sends them to Tor's DNSPort, only under these rules.
+                this.EventHandler.TorrifyDNS();
 
 
                 if (Properties.Settings.Default.AutoChangeIP)
@@ -315,6 +318,7 @@ namespace RENVOBEX
         /// </summary>
         private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
+            App.WriteToLog("Unhandled exception", e.Exception.Message + "\r\n" + e.Exception.Source + "\r\n" + e.Exception.StackTrace);
             MessageBox.Show("Message: " + e.Exception.Message);
             MessageBox.Show(e.Exception.Source);
             MessageBox.Show(e.Exception.StackTrace);
@@ -2610,6 +2614,7 @@ namespace RENVOBEX
                 strTorLogEntry.Clear();
                 strTorLogEntry.Append("Error: ");
                 strTorLogEntry.AppendLine(e.Data);
+                App.WriteToLog("Tor error: " + e.Data);
                 this.Dispatcher.Invoke((Action)(() =>
                 {
                     tbTorLog.Text += strTorLogEntry.ToString();

@@ -108,34 +108,10 @@ namespace RENVOBEX
     public class Circuit
     {
         /// <summary>
-        /// Built from one circuit-status line, "ID STATUS $FP~name,$FP~name,$FP~name ..." ("" for
-        /// none): its ID and its entry, middle and exit hops.
+        /// Callers pass "" and fill in the hops from their own reading of circuit-status.
         /// </summary>
         public Circuit(string status)
         {
-            string[] parts = status.Split(' ');
-            int id;
-            if (int.TryParse(parts[0], out id))
-            {
-                ID = id;
-            }
-            if (parts.Length < 3)
-            {
-                return;
-            }
-            string[] hops = parts[2].Split(',');
-            string[] entry = hops[0].TrimStart('$').Split('~', '=');
-            string[] exit = hops[hops.Length - 1].TrimStart('$').Split('~', '=');
-            EntryFingerprint = entry[0];
-            EntryName = entry.Length > 1 ? entry[1] : "";
-            ExitFingerprint = exit[0];
-            ExitName = exit.Length > 1 ? exit[1] : "";
-            if (hops.Length > 2)
-            {
-                string[] middle = hops[1].TrimStart('$').Split('~', '=');
-                MiddleFingerprint = middle[0];
-                MiddleName = middle.Length > 1 ? middle[1] : "";
-            }
         }
 
         public int ID { get; set; }

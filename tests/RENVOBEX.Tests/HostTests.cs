@@ -82,9 +82,12 @@ namespace RENVOBEX.Tests
         }
 
         [Fact]
-        public void DnsQueryGoesToLocalhostAndItsReplyComesBackFromTheServer()
+        public void TorrifiedDnsQueryGoesToLocalhostAndItsReplyComesBackFromTheServer()
         {
             NF_EventHandler driver = Driver(EventHandler.PROXY_TYPE.PT_SOCKS);
+            ((EventHandler)driver).TorrifyDNS();
+            Assert.Contains(NFAPI.Rules, r => r.protocol == (int)ProtocolType.Udp && r.direction == (byte)NF_DIRECTION.NF_D_OUT && (r.filteringFlag & (uint)NF_FILTERING_FLAG.NF_FILTER) != 0);
+            Assert.Contains(NFAPI.Rules, r => r.protocol == (int)ProtocolType.Udp && r.direction == (byte)NF_DIRECTION.NF_D_IN && (r.filteringFlag & (uint)NF_FILTERING_FLAG.NF_FILTER) != 0);
             byte[] server = Address("198.51.100.53:" + Properties.Settings.Default.AnonDNSPort);
             byte[] query = { 1, 2, 3 };
             byte[] answer = { 4, 5, 6 };

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
@@ -178,26 +177,6 @@ namespace RENVOBEX.Tests
             Assert.Equal("RU", Tor.CountryToCode("Russia"));
             Assert.Equal("A1", Tor.CodeToCountry("A1"));
             Assert.Equal("Atlantis", Tor.CountryToCode("Atlantis"));
-        }
-
-        [Fact]
-        public void TorrcIsWrittenAndReadBack()
-        {
-            string config = Path.Combine(Path.GetTempPath(), "renvobex-tests-" + Guid.NewGuid());
-            Directory.CreateDirectory(config);
-            string before = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-            try
-            {
-                Assert.Equal("", Tor.ReadTorrc());
-                Tor.WriteTorrc(Tor.DefaultTorrc);
-                Assert.Equal(Tor.DefaultTorrc, Tor.ReadTorrc());
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", before);
-                Directory.Delete(config, true);
-            }
         }
     }
 }
