@@ -1134,10 +1134,10 @@ namespace RENVOBEX
             this.Dispatcher.Invoke((Action)(() => { SetWaitingState(); }));
 
             //Присвоит вкладышу "Защита" значок ожидания, деактивирует все лежащие на нем кнопки
-            string newTorrc = "SocksPort 9050 \x23 what port to open for local application connections\r\nSocksListenAddress 127.0.0.1 \x23 accept connections only from localhost\r\nControlPort 9051\r\nClientOnly 1 \x23\x23Tor as client only\r\nHashedControlPassword " + Tor.HashedControlPassword + "\r\nMaxCircuitDirtiness 1800 \x23\x23circuit reuse time\r\nNewCircuitPeriod 1800 \x23\x23circuit using time\r\nWarnUnsafeSocks 0\r\nUseMicrodescriptors 0\r\nDNSPort 53\r\nStrictNodes 1\r\nExitNodes {US},{SE},{NL}\r\n";
+            string newTorrc = Tor.DefaultTorrc + "StrictNodes 1\r\nExitNodes {US},{SE},{NL}\r\n";
             // The current torrc is held only in this local until it is written back below. The
             // temporary config sets its own SocksPort 9050, ControlPort 9051 and DNSPort 53,
-            // whatever TorCommPort is. \x23 is '#', which starts a comment in torrc.
+            // whatever TorCommPort is.
             string backupTorrc = Tor.ReadTorrc();
             Tor.WriteTorrc(newTorrc);
             Tor.SendReload();
