@@ -81,7 +81,7 @@ namespace RENVOBEX
                 connInfoMap[id] = conn;
             }
 
-            if (orig != redirectTo)
+            if (!orig.Equals(redirectTo))
             {
                 // Rewrites the destination byte by byte inside the driver's buffer, so the buffer
                 // must hold at least redirectTo.Size bytes.

@@ -36,13 +36,13 @@ namespace RENVOBEX.Tests
             return NFAPI.Handler;
         }
 
-        static NF_TCP_CONN_INFO Connect(NF_EventHandler driver, UInt64 id)
+        static NF_TCP_CONN_INFO Connect(NF_EventHandler driver, UInt64 id, byte[] target = null)
         {
             NF_TCP_CONN_INFO connInfo = new NF_TCP_CONN_INFO
             {
                 direction = (byte)NF_DIRECTION.NF_D_OUT,
                 localAddress = Address("192.0.2.1:50000"),
-                remoteAddress = (byte[])Target.Clone()
+                remoteAddress = (byte[])(target ?? Target).Clone()
             };
             driver.tcpConnectRequest(id, connInfo);
             driver.tcpConnected(id, connInfo);
@@ -57,6 +57,11 @@ namespace RENVOBEX.Tests
             Assert.Equal(Address("127.0.0.1:9050"), connInfo.remoteAddress);
             Assert.NotEqual(0u, connInfo.filteringFlag & (uint)NF_FILTERING_FLAG.NF_FILTER);
             Assert.Equal(new byte[] { 4, 1, 0x01, 0xBB, 203, 0, 113, 5, 0 }, NFAPI.TcpSent[101].Single());
+
+            // A connection to the proxy itself is left alone: no filter, no handshake.
+            NF_TCP_CONN_INFO toProxy = Connect(NFAPI.Handler, 105, Address("127.0.0.1:9050"));
+            Assert.Equal(0u, toProxy.filteringFlag & (uint)NF_FILTERING_FLAG.NF_FILTER);
+            Assert.False(NFAPI.TcpSent.ContainsKey(105));
         }
 
         [Fact]
