@@ -1251,15 +1251,15 @@ namespace RENVOBEX
             //Программа для анонимизации из ProgramsCollection. Удаляет программу из сппсков.
             Program removeProg = (Program)lcPrograms.SelectedItem;
             // Programs are matched by path. The first settings entry with that path is removed
-            // from all three settings, and the same index is removed from ProgramsCollection, so
-            // the two must line up.
+            // from all three settings, and the selected program from ProgramsCollection, which
+            // lacks the entries skipped at load.
             int index = Properties.Settings.Default.ProgramsPaths.IndexOf(removeProg.Path);
             if (index != -1)
             {
                 Properties.Settings.Default.ProgramsNames.RemoveAt(index);
                 Properties.Settings.Default.ProgramsPaths.RemoveAt(index);
                 Properties.Settings.Default.ProgramsInList = Properties.Settings.Default.ProgramsInList - 1;
-                ProgramsCollection.RemoveAt(index);
+                ProgramsCollection.Remove(removeProg);
             }
         }
 
@@ -1442,6 +1442,7 @@ namespace RENVOBEX
                     CurrentCountry++;
 
                 }
+                sockToCountry.Close();
                 if (all.Length > 0)
                 {
                     // Drops the trailing comma, so "{us},{se}," becomes "{us},{se}". When no
@@ -2046,9 +2047,10 @@ namespace RENVOBEX
             //попытка исключить варианты портов и аддресов, не подходящие для использования.
             if (!string.IsNullOrWhiteSpace(tbRelayPort.Text))
             {
-                // Convert.ToUInt32 throws on text that is not a whole number. Values up to 65535
-                // are stored; 65536 and above show a message and keep the previously stored port.
-                if (Convert.ToUInt32(tbRelayPort.Text) < 65536)
+                // Values up to 65535 are stored; 65536 and above, or text that is not a whole
+                // number, show a message and keep the previously stored port.
+                uint relayPort;
+                if (uint.TryParse(tbRelayPort.Text, out relayPort) && relayPort < 65536)
                 {
                     Properties.Settings.Default.RelayPort = Convert.ToUInt16(tbRelayPort.Text);
                 }
@@ -2059,7 +2061,8 @@ namespace RENVOBEX
             }
             if (!string.IsNullOrWhiteSpace(tbDirectoryPort.Text))
             {
-                if (Convert.ToUInt32(tbDirectoryPort.Text) < 65536)
+                uint directoryPort;
+                if (uint.TryParse(tbDirectoryPort.Text, out directoryPort) && directoryPort < 65536)
                 {
                     Properties.Settings.Default.RelayDirectoryPort = Convert.ToUInt16(tbDirectoryPort.Text);
                 }

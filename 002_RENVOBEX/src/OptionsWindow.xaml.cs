@@ -74,10 +74,11 @@ namespace RENVOBEX
             //tor port setting
             if (!string.IsNullOrWhiteSpace(tbCommPort.Text))
             {
-                // The box allows at most 5 digits, so the value is at most 99999 and fits in an
-                // int. Values of 0 or 65536 and above fall back to 9050.
-                int iCommPort = Convert.ToInt32(tbCommPort.Text);
-                if (iCommPort > 0 && iCommPort < 65536)
+                // The box allows at most 5 characters, so a number is at most 99999 and fits in an
+                // int. Values of 0 or 65536 and above, and text that is not a number (Shift or the
+                // layout can turn a digit key into a symbol), fall back to 9050.
+                int iCommPort;
+                if (int.TryParse(tbCommPort.Text, out iCommPort) && iCommPort > 0 && iCommPort < 65536)
                 {
                     RENVOBEX.Properties.Settings.Default.TorCommPort = iCommPort;
                 }
@@ -129,10 +130,10 @@ namespace RENVOBEX
 
             if (!string.IsNullOrWhiteSpace(tbDNSPort.Text))
             {
-                // Same rules as the SocksPort box: up to 5 digits, and 0 or out-of-range values
-                // fall back to 53.
-                int iDNSPort = Convert.ToInt32(tbDNSPort.Text);
-                if (iDNSPort > 0 && iDNSPort < 65536)
+                // Same rules as the SocksPort box: up to 5 characters, and 0, out-of-range values
+                // or text that is not a number fall back to 53.
+                int iDNSPort;
+                if (int.TryParse(tbDNSPort.Text, out iDNSPort) && iDNSPort > 0 && iDNSPort < 65536)
                 {
                     // AnonDNSPort is a ushort, so the full 1–65535 range is stored without
                     // wrapping.
@@ -286,7 +287,10 @@ namespace RENVOBEX
                     // The registry value is written only if the key already exists. OpenSubKey
                     // returns null otherwise, and the key is not created here.
                     if (sURegKey != null)
+                    {
                         sURegKey.SetValue("Language", RENVOBEX.Properties.Settings.Default.CurrentAppLanguage);
+                        sURegKey.Close();
+                    }
 
 
                 }
@@ -304,12 +308,14 @@ namespace RENVOBEX
                 // If the Run key cannot be opened, OpenSubKey returns null, and the call that
                 // follows throws.
                 rKey.SetValue("Mask Surf Everythng", RootPath);
+                rKey.Close();
             }
             else
             {
                 RegistryKey rKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 // With false as the second argument, a missing value does not throw.
                 rKey.DeleteValue("Mask Surf Everythng", false);
+                rKey.Close();
                 RENVOBEX.Properties.Settings.Default.RunOnStartup = false;
             }
 
@@ -349,8 +355,8 @@ namespace RENVOBEX
             }
             if (!string.IsNullOrWhiteSpace(tbPort.Text))
             {
-                int iProxyPort = Convert.ToInt32(tbPort.Text);
-                if (iProxyPort > 0 && iProxyPort < 65536)
+                int iProxyPort;
+                if (int.TryParse(tbPort.Text, out iProxyPort) && iProxyPort > 0 && iProxyPort < 65536)
                 {
                     RENVOBEX.Properties.Settings.Default.ProxyPort = iProxyPort;
                 }
@@ -481,8 +487,8 @@ namespace RENVOBEX
                 // set.
                 if (!string.IsNullOrWhiteSpace(tbPort.Text))
                 {
-                    int iProxyPort = Convert.ToInt32(tbPort.Text);
-                    if (iProxyPort > 0 && iProxyPort < 65536)
+                    int iProxyPort;
+                    if (int.TryParse(tbPort.Text, out iProxyPort) && iProxyPort > 0 && iProxyPort < 65536)
                     {
                         RENVOBEX.Properties.Settings.Default.ProxyPort = iProxyPort;
                         // AppendLine ends the proxy line with a CRLF, and the AppendLine into sbit
@@ -1022,6 +1028,8 @@ namespace RENVOBEX
                     Stream StreamIcon = _assembly.GetManifestResourceStream("RENVOBEX.Resources.AnonymityStatusOK.ico");
                     Icon ico = new Icon(StreamIcon);
                     img.Source = IconUtilities.ToImageSource(ico);
+                    ico.Dispose();
+                    StreamIcon.Dispose();
                     break;
 
                 case CheckStatus.Wait:
@@ -1029,6 +1037,8 @@ namespace RENVOBEX
                     StreamIcon = _assembly.GetManifestResourceStream("RENVOBEX.Resources.AnonymityStatusWait.ico");
                     ico = new Icon(StreamIcon);
                     img.Source = IconUtilities.ToImageSource(ico);
+                    ico.Dispose();
+                    StreamIcon.Dispose();
                     break;
 
                 case CheckStatus.Broken:
@@ -1036,6 +1046,8 @@ namespace RENVOBEX
                     StreamIcon = _assembly.GetManifestResourceStream("RENVOBEX.Resources.AnonymityStatusError.ico");
                     ico = new Icon(StreamIcon);
                     img.Source = IconUtilities.ToImageSource(ico);
+                    ico.Dispose();
+                    StreamIcon.Dispose();
                     break;
             }
         }
