@@ -52,14 +52,15 @@ namespace RENVOBEX.Tests
         [Fact]
         public void SocksConnectionIsRedirectedToTorWithASocks4Request()
         {
-            NF_TCP_CONN_INFO connInfo = Connect(Driver(EventHandler.PROXY_TYPE.PT_SOCKS), 101);
+            NF_EventHandler driver = Driver(EventHandler.PROXY_TYPE.PT_SOCKS);
+            NF_TCP_CONN_INFO connInfo = Connect(driver, 101);
 
             Assert.Equal(Address("127.0.0.1:9050"), connInfo.remoteAddress);
             Assert.NotEqual(0u, connInfo.filteringFlag & (uint)NF_FILTERING_FLAG.NF_FILTER);
             Assert.Equal(new byte[] { 4, 1, 0x01, 0xBB, 203, 0, 113, 5, 0 }, NFAPI.TcpSent[101].Single());
 
             // A connection to the proxy itself is left alone: no filter, no handshake.
-            NF_TCP_CONN_INFO toProxy = Connect(NFAPI.Handler, 105, Address("127.0.0.1:9050"));
+            NF_TCP_CONN_INFO toProxy = Connect(driver, 105, Address("127.0.0.1:9050"));
             Assert.Equal(0u, toProxy.filteringFlag & (uint)NF_FILTERING_FLAG.NF_FILTER);
             Assert.False(NFAPI.TcpSent.ContainsKey(105));
         }
