@@ -19,7 +19,7 @@ namespace RENVOBEX.Tests
                 {
                     dir = dir.Parent;
                 }
-                return Path.Combine(dir.FullName, "002_RENVOBEX", "src");
+                return Path.Combine(dir.FullName, "RENVOBEX");
             }
         }
 

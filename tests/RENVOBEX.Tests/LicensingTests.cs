@@ -9,9 +9,9 @@ using Xunit;
 namespace RENVOBEX.Tests
 {
     /// <summary>
-    /// The 003_part classes: connections file, checksum and licence codes.
+    /// The licensing classes: connections file, checksum and licence codes.
     /// </summary>
-    public class PartTests
+    public class LicensingTests
     {
         static SymmetricKey NewKey()
         {
