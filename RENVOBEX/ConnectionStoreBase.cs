@@ -14,7 +14,7 @@ internal class ConnectionStoreBase : SymmetricCipherBase
     /// <param name="path">
     /// Путь к файлу.
     /// </param>
-    protected void tb(string path)
+    protected void SetPath(string path)
     {
         this.path = path;
     }
@@ -25,7 +25,7 @@ internal class ConnectionStoreBase : SymmetricCipherBase
     /// <returns>
     /// <c>true</c> если запись прошла успешно, <c>false</c> в противном случае.
     /// </returns>
-    protected bool tc(System.Xml.Serialization.XmlSerializer serializer, ItpLibraryNet.Bo.Core.SymmetricKey symmetricKey, object value)
+    protected bool Save(System.Xml.Serialization.XmlSerializer serializer, ItpLibraryNet.Bo.Core.SymmetricKey symmetricKey, object value)
     {
         try
         {
@@ -50,7 +50,7 @@ internal class ConnectionStoreBase : SymmetricCipherBase
     /// <returns>
     /// <c>true</c> если чтение прошло успешно, <c>false</c> в противном случае (нет файла, другой ключ, повреждённые данные).
     /// </returns>
-    protected bool td(System.Xml.Serialization.XmlSerializer serializer, ItpLibraryNet.Bo.Core.SymmetricKey symmetricKey, out object value)
+    protected bool TryLoad(System.Xml.Serialization.XmlSerializer serializer, ItpLibraryNet.Bo.Core.SymmetricKey symmetricKey, out object value)
     {
         value = null;
         try

@@ -81,11 +81,11 @@ namespace RENVOBEX
         List<int> AnonymizedProcess = new List<int>();
 
         /// <summary>
-        /// CurrentRouter and CircutsList are plain lists bound as ItemsSource. They raise no change
+        /// CurrentRouter and CircuitsList are plain lists bound as ItemsSource. They raise no change
         /// events, so every change has to be followed by Items.Refresh on the grid.
         /// </summary>
         List<RouterDetailsEntry> CurrentRouter = new List<RouterDetailsEntry>();
-        List<Circuit> CircutsList = new List<Circuit>();
+        List<Circuit> CircuitsList = new List<Circuit>();
         /// <summary>
         /// Filled hop by hop by the Add buttons and read when a circuit is set; it is not cleared
         /// afterwards.
@@ -189,11 +189,11 @@ namespace RENVOBEX
                 return;
             }
             //check if another copy or any uncompatible software is running
-            List<String> approvedProcesses = new List<String>();
-            approvedProcesses.Add("masksurf");
+            List<String> incompatibleProcesses = new List<String>();
+            incompatibleProcesses.Add("masksurf");
             // Any running process named masksurf makes this instance shut down.
-            IEnumerable<Process> approvedMask = Process.GetProcesses().Where(p => approvedProcesses.Contains(p.ProcessName));
-            foreach (Process s in approvedMask)
+            IEnumerable<Process> runningMask = Process.GetProcesses().Where(p => incompatibleProcesses.Contains(p.ProcessName));
+            foreach (Process s in runningMask)
             {
                 MessageBox.Show(GetTranslation("Other Mask Surf already running", "Messages"));
                 bShutDownAtStart = true;
@@ -237,7 +237,7 @@ namespace RENVOBEX
             RouterDetailsValue.Header = GetTranslation("Value", "Network tab");
             RouterDetailsValue.Binding = new Binding("Value");
 
-            dgCircuitsInfo.ItemsSource = CircutsList;
+            dgCircuitsInfo.ItemsSource = CircuitsList;
             EntryRouterName.Header = GetTranslation("Entry", "Network tab");
             EntryRouterName.Binding = new Binding("EntryName");
             MiddleRouterName.Header = GetTranslation("Middle", "Network tab");
@@ -1308,7 +1308,7 @@ namespace RENVOBEX
             DoubleAnimation doubleAnimation = new DoubleAnimation(100, duration);
             doubleAnimation.RepeatBehavior = RepeatBehavior.Forever;
             pbProgress.BeginAnimation(ProgressBar.ValueProperty, doubleAnimation);
-            new Thread(GetCountiesListThread) { Name = "GetCountiesList thread" }.Start();
+            new Thread(GetCountriesListThread) { Name = "GetCountriesList thread" }.Start();
         }
 
         /// <summary>
@@ -1317,7 +1317,7 @@ namespace RENVOBEX
         /// connection. WorkCountriesList is cleared at the start and copied into the bound
         /// ExitCountriesList at the end.
         /// </summary>
-        public void GetCountiesListThread()
+        public void GetCountriesListThread()
         {
             int hasData;
             Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
@@ -1566,7 +1566,7 @@ namespace RENVOBEX
                 // strikes out the selected ones. The added comma makes every entry end in "}," so
                 // each one can be removed with the same pattern. Example: "{US},{SE},{NL}" becomes
                 // "{US},{SE},{NL},"; removing "{SE}," leaves "{US},{NL},", and the final comma is
-                // dropped below. AllCountriesCodes is set only by GetCountiesListThread, so the
+                // dropped below. AllCountriesCodes is set only by GetCountriesListThread, so the
                 // country list must have been obtained before this mode is applied.
                 CountryCodesList.Append(AllCountriesCodes.ToUpper());
                 CountryCodesList.Append(",");
@@ -1706,22 +1706,22 @@ namespace RENVOBEX
 
                 int SlowRoutersCount = SlowRouters.Count();
                 //составляем команду ExcludeNodes, которую в torrc записываем.
-                StringBuilder Fingerprints = new StringBuilder();
-                Fingerprints.Append("ExcludeNodes ");
+                StringBuilder ExcludeNodes = new StringBuilder();
+                ExcludeNodes.Append("ExcludeNodes ");
                 foreach (Router router in SlowRouters)
                 {
                     // Unnamed relays are skipped here because the list always ends with Unnamed.
                     if(router.Name != "Unnamed")
                     {
-                        Fingerprints.Append(router.Name);
-                        Fingerprints.Append(", ");
+                        ExcludeNodes.Append(router.Name);
+                        ExcludeNodes.Append(", ");
                     }
                 }
                 // Relays named Unnamed are always excluded. Ending the list with Unnamed also
                 // closes the ", " left after the last name, giving for example "ExcludeNodes a, b,
                 // Unnamed". AppendLine ends the line with Environment.NewLine, "\r\n" on Windows,
                 // which is what the +2 in the removal expects.
-                Fingerprints.AppendLine("Unnamed");
+                ExcludeNodes.AppendLine("Unnamed");
                 StringBuilder strTorrc = new StringBuilder();
                 strTorrc.Append(Tor.ReadTorrc());
                 int index = strTorrc.ToString().IndexOf("ExcludeNodes");
@@ -1736,7 +1736,7 @@ namespace RENVOBEX
                         strTorrc.Remove(index, (end - index)+2);
                     }
                 }
-                strTorrc.Append(Fingerprints.ToString());
+                strTorrc.Append(ExcludeNodes.ToString());
                 Tor.WriteTorrc(strTorrc.ToString());
                 Tor.SendReload();
 
@@ -1766,10 +1766,10 @@ namespace RENVOBEX
                 //для отладки
                 if (App.IsTestMode)
                 {
-                    Fingerprints = Fingerprints.Remove(Fingerprints.Length - 1, 1);
+                    ExcludeNodes = ExcludeNodes.Remove(ExcludeNodes.Length - 1, 1);
                     using (StreamWriter slowip = new StreamWriter("D:\\slow.txt"))
                     {
-                        slowip.Write(Fingerprints);
+                        slowip.Write(ExcludeNodes);
                     }
                 }
             }
@@ -1783,14 +1783,14 @@ namespace RENVOBEX
             Tor.SpeedWait.WaitOne();
 
             Double SpeedLimit;
-            String SpeedSettngs = "";
+            String SpeedSettings = "";
             Nullable <bool> bIsFreeBandwidthSpeed = false;
             // Controls belong to the UI thread, so their values are read through the dispatcher.
-            this.Dispatcher.Invoke((Action)(() => { SpeedSettngs = cbSpeedSettings.Text; }));
+            this.Dispatcher.Invoke((Action)(() => { SpeedSettings = cbSpeedSettings.Text; }));
             this.Dispatcher.Invoke((Action)(() => { bIsFreeBandwidthSpeed = rbtnFreeBandwidthSpeed.IsChecked; }));
-            if (!string.IsNullOrWhiteSpace(SpeedSettngs))
+            if (!string.IsNullOrWhiteSpace(SpeedSettings))
             {
-                SpeedLimit = Convert.ToDouble(SpeedSettngs, System.Globalization.CultureInfo.InvariantCulture);
+                SpeedLimit = Convert.ToDouble(SpeedSettings, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -1809,17 +1809,17 @@ namespace RENVOBEX
                 SlowRouters = Tor.NetworkMap.Where(r => r.DisplayBandwidthFree < SpeedLimit * 1024);
             }
             //all slow routers go to ExcludeNodes list
-            StringBuilder Fingerprints = new StringBuilder();
-            Fingerprints.Append("ExcludeNodes ");
+            StringBuilder ExcludeNodes = new StringBuilder();
+            ExcludeNodes.Append("ExcludeNodes ");
             foreach (var item in SlowRouters)
             {
                 if(item.Name != "Unnamed")
                 {
-                    Fingerprints.Append(item.Name);
-                    Fingerprints.Append(", ");
+                    ExcludeNodes.Append(item.Name);
+                    ExcludeNodes.Append(", ");
                 }
             }
-            Fingerprints.AppendLine("Unnamed");
+            ExcludeNodes.AppendLine("Unnamed");
 
             //make changes in torrc - write new config
             StringBuilder strTorrc = new StringBuilder();
@@ -1833,7 +1833,7 @@ namespace RENVOBEX
                     strTorrc.Remove(index, (end - index) + 2);
                 }
             }
-            strTorrc.Append(Fingerprints);
+            strTorrc.Append(ExcludeNodes);
             Tor.WriteTorrc(strTorrc.ToString());
             Tor.SendReload();
 
@@ -1859,10 +1859,10 @@ namespace RENVOBEX
             if (App.IsTestMode)
             {
                 //write a file for checking in tests
-                Fingerprints = Fingerprints.Remove(Fingerprints.Length - 1, 1);
+                ExcludeNodes = ExcludeNodes.Remove(ExcludeNodes.Length - 1, 1);
                 using (StreamWriter slowip = new StreamWriter("D:\\slow.txt"))
                 {
-                    slowip.Write(Fingerprints);
+                    slowip.Write(ExcludeNodes);
                 }
             }
         }
@@ -2485,16 +2485,16 @@ namespace RENVOBEX
 
             //Если уже запущен другой Tor, он закрывается. 
             //Данное действие выполняется для использования актуального торрц.
-            List<String> approvedProcesses = new List<String>();
-            approvedProcesses.Add("tor");
-            IEnumerable<Process> approvedTor = Process.GetProcesses().Where(p => approvedProcesses.Contains(p.ProcessName));
+            List<String> processesToKill = new List<String>();
+            processesToKill.Add("tor");
+            IEnumerable<Process> runningTor = Process.GetProcesses().Where(p => processesToKill.Contains(p.ProcessName));
             // Every process named tor is ended, including ones this program did not start.
-            foreach (Process s in approvedTor)
+            foreach (Process s in runningTor)
             {
                 s.Kill();
             }
             //Запуск Tor со скрытым окном и перенаправлением вывода в лог.
-            Process processCrypto = Process.Start(new ProcessStartInfo()
+            Process torProcess = Process.Start(new ProcessStartInfo()
             {
                 FileName = processPath.ToString(),
                 Arguments = Args.ToString(),
@@ -2507,18 +2507,18 @@ namespace RENVOBEX
             });
             try
             {
-                processCrypto.EnableRaisingEvents = true;
-                processCrypto.OutputDataReceived += new DataReceivedEventHandler(TorOutputDataReceived);
-                processCrypto.ErrorDataReceived += new DataReceivedEventHandler(TorErrorDataReceived);
+                torProcess.EnableRaisingEvents = true;
+                torProcess.OutputDataReceived += new DataReceivedEventHandler(TorOutputDataReceived);
+                torProcess.ErrorDataReceived += new DataReceivedEventHandler(TorErrorDataReceived);
                 // The output handlers run on thread-pool threads, so they reach the UI only
                 // through the dispatcher.
-                processCrypto.BeginErrorReadLine();
-                processCrypto.BeginOutputReadLine();
+                torProcess.BeginErrorReadLine();
+                torProcess.BeginOutputReadLine();
             }
             finally
             {
                 // Kept, not disposed: disposing the process would end the reading of its output.
-                TorProcess = processCrypto;
+                TorProcess = torProcess;
             }
         }
 
@@ -2736,11 +2736,11 @@ namespace RENVOBEX
             }
 
             //Завершение работы анонимного Tor`а и NetFilter.
-            List<String> approvedProcesses = new List<String>();
+            List<String> processesToKill = new List<String>();
             // Every process named tor is ended, not only the one this program started.
-            approvedProcesses.Add("tor");
-            IEnumerable<Process> approvedTor = Process.GetProcesses().Where(p => approvedProcesses.Contains(p.ProcessName));
-            foreach (Process s in approvedTor)
+            processesToKill.Add("tor");
+            IEnumerable<Process> runningTor = Process.GetProcesses().Where(p => processesToKill.Contains(p.ProcessName));
+            foreach (Process s in runningTor)
             {
                 s.Kill();
             }
@@ -2990,8 +2990,8 @@ namespace RENVOBEX
             // AnonymizedProcess.
             do
             {
-                Process[] localeName = Process.GetProcesses();
-                IEnumerable<Process> AnonProcesses = localeName.Where(p => string.Compare(ProcessName, p.ProcessName, true) == 0);
+                Process[] processes = Process.GetProcesses();
+                IEnumerable<Process> AnonProcesses = processes.Where(p => string.Compare(ProcessName, p.ProcessName, true) == 0);
                 countAnonProcesses = AnonProcesses.Count();
                 if (countAnonProcesses > 0)
                 {
@@ -3019,8 +3019,8 @@ namespace RENVOBEX
             {
                 // Second phase: keeps redirecting new processes with the same name, such as
                 // further processes of a browser, until none is left.
-                Process[] localeName = Process.GetProcesses();
-                IEnumerable<Process> AnonProcesses = localeName.Where(p => string.Compare(ProcessName, p.ProcessName, true) == 0);
+                Process[] processes = Process.GetProcesses();
+                IEnumerable<Process> AnonProcesses = processes.Where(p => string.Compare(ProcessName, p.ProcessName, true) == 0);
                 if (AnonProcesses.Count() == 0)
                 {
                     // Once no process with the name is left, every PID this scanner saw is dropped
@@ -3595,7 +3595,7 @@ namespace RENVOBEX
         private void btnGetCircuitsInfo_Click(object sender, RoutedEventArgs e)
         {
             //кнопка обновления информации о текущих маршрутах
-            CircutsList.Clear();
+            CircuitsList.Clear();
             // Relay names and bandwidths come from the network map, so it is requested first when
             // it is still empty.
             if (Tor.NetworkMap.Count == 0)
@@ -3727,7 +3727,7 @@ namespace RENVOBEX
                         // A circuit is listed once per ID. Every circuit whose ID did not parse
                         // has ID 0, so only the first of those appears.
                         bool CircuitIDFound = false;
-                        foreach (Circuit circuit in CircutsList)
+                        foreach (Circuit circuit in CircuitsList)
                         {
                             if (circuit.ID == CurrentCircuit.ID)
                             {
@@ -3736,7 +3736,7 @@ namespace RENVOBEX
                         }
                         if (!CircuitIDFound)
                         {
-                            CircutsList.Add(CurrentCircuit);
+                            CircuitsList.Add(CurrentCircuit);
                         }
                     }
 
@@ -3750,7 +3750,7 @@ namespace RENVOBEX
             //функция получения маршрутов после их перестроения
             Thread.Sleep(5000);//ждём перестроения маршрутов
             string Circuits = Tor.GetCurrentCircuits();
-            CircutsList.Clear();
+            CircuitsList.Clear();
             string[] tmpstr = Circuits.Split('\n');
             int i = 0;
             foreach (string tstr in tmpstr)
@@ -3853,7 +3853,7 @@ namespace RENVOBEX
                             CurrentCircuit.ExitName = "Unnamed";
                         }
                         bool CircuitIDFound = false;
-                        foreach (Circuit circuit in CircutsList)
+                        foreach (Circuit circuit in CircuitsList)
                         {
                             if (circuit.ID == CurrentCircuit.ID)
                             {
@@ -3862,7 +3862,7 @@ namespace RENVOBEX
                         }
                         if (!CircuitIDFound)
                         {
-                            CircutsList.Add(CurrentCircuit);
+                            CircuitsList.Add(CurrentCircuit);
                         }
                     }
 

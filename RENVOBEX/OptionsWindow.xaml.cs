@@ -59,7 +59,7 @@ namespace RENVOBEX
 		private void btnOptionsApply_Click(object sender, RoutedEventArgs e)
 		{
             // Every value on every tab is applied here in one pass. torrc is rebuilt in memory in
-            // sbit, written after the port, DNS and bridge edits, and written again after the
+            // sbTorrc, written after the port, DNS and bridge edits, and written again after the
             // proxy edits. Settings.Save runs only at the end, so an exception part way through
             // leaves the earlier torrc write on disk but saves no settings.
             if (cbUseBridge.IsChecked == true)
@@ -92,24 +92,24 @@ namespace RENVOBEX
                 RENVOBEX.Properties.Settings.Default.TorCommPort = 9050;
             }
 
-            StringBuilder sbit = new StringBuilder();
-            StringBuilder sbitemp = new StringBuilder();
+            StringBuilder sbTorrc = new StringBuilder();
+            StringBuilder sbSocksPort = new StringBuilder();
 
             // This builds the replacement text "SocksPort <port>" without a line break. It
             // replaces only the key and value, and the existing CRLF after them stays in place.
-            sbitemp.Append("SocksPort ");
-            sbitemp.Append(RENVOBEX.Properties.Settings.Default.TorCommPort.ToString());
+            sbSocksPort.Append("SocksPort ");
+            sbSocksPort.Append(RENVOBEX.Properties.Settings.Default.TorCommPort.ToString());
 
             //save tor parameters to torrc file
-            sbit.Append(Tor.ReadTorrc());
+            sbTorrc.Append(Tor.ReadTorrc());
             int iParamLocation = 0;
             // IndexOf finds the first occurrence of the key anywhere in the file, not only at the
             // start of a line. Any earlier text containing "SocksPort " would be matched instead.
-            iParamLocation = sbit.ToString().IndexOf("SocksPort ");
+            iParamLocation = sbTorrc.ToString().IndexOf("SocksPort ");
             if (iParamLocation != -1)
             {
                 int iParamLocation2 = 0;
-                iParamLocation2 = sbit.ToString().IndexOf("\r\n", iParamLocation);
+                iParamLocation2 = sbTorrc.ToString().IndexOf("\r\n", iParamLocation);
                 // The line is rewritten only if a CRLF follows the key. If the key sits on a last
                 // line with no line break, the old value is left unchanged.
                 if (iParamLocation2 > 0)
@@ -117,14 +117,14 @@ namespace RENVOBEX
                     // StringBuilder.Replace swaps every occurrence of the old "SocksPort <value>"
                     // text, not just the one found. For example, "SocksPort 9050" becomes
                     // "SocksPort 9100" everywhere it appears.
-                    sbit.Replace(sbit.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), sbitemp.ToString());
+                    sbTorrc.Replace(sbTorrc.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), sbSocksPort.ToString());
                 }
             }
             else
             {
                 // The key is appended with its own CRLF so that later lookups that end at "\r\n"
                 // can find the end of the line.
-                sbit.AppendLine(sbitemp.ToString());
+                sbTorrc.AppendLine(sbSocksPort.ToString());
             }
 
 
@@ -154,21 +154,21 @@ namespace RENVOBEX
             dns.Append(RENVOBEX.Properties.Settings.Default.AnonDNSPort.ToString());
 
             //write DNS port to torrc
-            iParamLocation = sbit.ToString().IndexOf("DNSPort ");
+            iParamLocation = sbTorrc.ToString().IndexOf("DNSPort ");
             // The lookup uses the same substring match and CRLF-terminated replace as the
             // SocksPort step above.
             if (iParamLocation != -1)
             {
                 int iParamLocation2 = 0;
-                iParamLocation2 = sbit.ToString().IndexOf("\r\n", iParamLocation);
+                iParamLocation2 = sbTorrc.ToString().IndexOf("\r\n", iParamLocation);
                 if (iParamLocation2 > 0)
                 {
-                    sbit.Replace(sbit.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), dns.ToString());
+                    sbTorrc.Replace(sbTorrc.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), dns.ToString());
                 }
             }
             else
             {
-                sbit.AppendLine(dns.ToString());
+                sbTorrc.AppendLine(dns.ToString());
             }
 
             //bridge settings
@@ -176,58 +176,58 @@ namespace RENVOBEX
             {
                 // "UseBridges 1" is added only once. The check is a substring match, so an
                 // existing line with that text is left as is.
-                iParamLocation = sbit.ToString().IndexOf("UseBridges 1");
+                iParamLocation = sbTorrc.ToString().IndexOf("UseBridges 1");
                 if (iParamLocation == -1)
                 {
-                    sbit.AppendLine("UseBridges 1");
+                    sbTorrc.AppendLine("UseBridges 1");
                 }
                 // "UseBridges 1" does not contain "Bridge " (it has an "s" before the space), so
                 // this finds the first separate Bridge line.
-                iParamLocation = sbit.ToString().IndexOf("Bridge ");
+                iParamLocation = sbTorrc.ToString().IndexOf("Bridge ");
                 if (iParamLocation != -1)
                 {
                     int iParamLocation2 = 0;
-                    iParamLocation2 = sbit.ToString().IndexOf("\r\n", iParamLocation);
+                    iParamLocation2 = sbTorrc.ToString().IndexOf("\r\n", iParamLocation);
                     if (iParamLocation2 > 0)
                     {
                         // The Bridge line is rewritten from "Bridge " up to the CRLF with the
                         // address in the box; a file without one gets a new Bridge line.
-                        sbit.Replace(sbit.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "Bridge " + tbBridgeAddress.Text);
+                        sbTorrc.Replace(sbTorrc.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "Bridge " + tbBridgeAddress.Text);
                     }
                 }
                 else
                 {
-                    sbit.AppendLine("Bridge " + tbBridgeAddress.Text);
+                    sbTorrc.AppendLine("Bridge " + tbBridgeAddress.Text);
                 }
                 RENVOBEX.Properties.Settings.Default.UseBridgeAddress = tbBridgeAddress.Text;
             }
             else
             {
-                iParamLocation = sbit.ToString().IndexOf("UseBridges 1");
+                iParamLocation = sbTorrc.ToString().IndexOf("UseBridges 1");
                 if (iParamLocation != -1)
                 {
                     // Removing the text leaves an empty line behind, and the bridge address stored
                     // in settings is cleared below.
-                    sbit.Replace("UseBridges 1", "");
+                    sbTorrc.Replace("UseBridges 1", "");
                 }
-                iParamLocation = sbit.ToString().IndexOf("Bridge ");
+                iParamLocation = sbTorrc.ToString().IndexOf("Bridge ");
                 if (iParamLocation != -1)
                 {
                     int iParamLocation2 = 0;
-                    iParamLocation2 = sbit.ToString().IndexOf("\r\n", iParamLocation);
+                    iParamLocation2 = sbTorrc.ToString().IndexOf("\r\n", iParamLocation);
                     if (iParamLocation2 > 0)
                     {
                         // Only the first Bridge line's text is emptied. Its CRLF remains as a
                         // blank line.
-                        sbit.Replace(sbit.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "");
+                        sbTorrc.Replace(sbTorrc.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "");
                     }
                 }
                 RENVOBEX.Properties.Settings.Default.UseBridgeAddress = string.Empty;
             }
 
             // This first write holds the port, DNS and bridge edits. The proxy section below works
-            // on the same sbit and writes the full result again.
-            Tor.WriteTorrc(sbit.ToString());
+            // on the same sbTorrc and writes the full result again.
+            Tor.WriteTorrc(sbTorrc.ToString());
 
             //diplsay language switch
             if (!string.IsNullOrWhiteSpace(cbLanguage.Text))
@@ -370,87 +370,87 @@ namespace RENVOBEX
                 }
             }
             //delete proxy parameters in torrc file
-            iParamLocation = sbit.ToString().IndexOf("HTTPProxy"); //there will be no "HTTPProxyPassword" in torrc
+            iParamLocation = sbTorrc.ToString().IndexOf("HTTPProxy"); //there will be no "HTTPProxyPassword" in torrc
             if (iParamLocation != -1)
             {
                 int iParamLocation2 = 0;
-                iParamLocation2 = sbit.ToString().IndexOf("\r\n", iParamLocation);
+                iParamLocation2 = sbTorrc.ToString().IndexOf("\r\n", iParamLocation);
                 if (iParamLocation2 > 0)
                 {
-                    sbit.Replace(sbit.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "");
+                    sbTorrc.Replace(sbTorrc.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "");
                 }
             }
             // "HTTPSProxy" is not a substring of "HTTPProxy", so both lines need their own lookup.
-            iParamLocation = sbit.ToString().IndexOf("HTTPSProxy"); //there will be no "HTTPSProxyPassword" in torrc
+            iParamLocation = sbTorrc.ToString().IndexOf("HTTPSProxy"); //there will be no "HTTPSProxyPassword" in torrc
             if (iParamLocation != -1)
             {
                 int iParamLocation2 = 0;
-                iParamLocation2 = sbit.ToString().IndexOf("\r\n", iParamLocation);
+                iParamLocation2 = sbTorrc.ToString().IndexOf("\r\n", iParamLocation);
                 if (iParamLocation2 > 0)
                 {
-                    sbit.Replace(sbit.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "");
+                    sbTorrc.Replace(sbTorrc.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "");
                 }
             }
-            iParamLocation = sbit.ToString().IndexOf("Socks4Proxy");
+            iParamLocation = sbTorrc.ToString().IndexOf("Socks4Proxy");
             if (iParamLocation != -1)
             {
                 int iParamLocation2 = 0;
-                iParamLocation2 = sbit.ToString().IndexOf("\r\n", iParamLocation);
+                iParamLocation2 = sbTorrc.ToString().IndexOf("\r\n", iParamLocation);
                 if (iParamLocation2 > 0)
                 {
-                    sbit.Replace(sbit.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "");
+                    sbTorrc.Replace(sbTorrc.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "");
                 }
             }
-            iParamLocation = sbit.ToString().IndexOf("Socks5Proxy");
+            iParamLocation = sbTorrc.ToString().IndexOf("Socks5Proxy");
             if (iParamLocation != -1)
             {
                 int iParamLocation2 = 0;
-                iParamLocation2 = sbit.ToString().IndexOf("\r\n", iParamLocation);
+                iParamLocation2 = sbTorrc.ToString().IndexOf("\r\n", iParamLocation);
                 if (iParamLocation2 > 0)
                 {
-                    sbit.Replace(sbit.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "");
+                    sbTorrc.Replace(sbTorrc.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "");
                 }
             }
             // The lookup still runs because the HTTPProxy step above only removes the first line
             // that starts with "HTTPProxy".
-            iParamLocation = sbit.ToString().IndexOf("HTTPProxyAuthenticator");
+            iParamLocation = sbTorrc.ToString().IndexOf("HTTPProxyAuthenticator");
             if (iParamLocation != -1)
             {
                 int iParamLocation2 = 0;
-                iParamLocation2 = sbit.ToString().IndexOf("\r\n", iParamLocation);
+                iParamLocation2 = sbTorrc.ToString().IndexOf("\r\n", iParamLocation);
                 if (iParamLocation2 > 0)
                 {
-                    sbit.Replace(sbit.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "");
+                    sbTorrc.Replace(sbTorrc.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "");
                 }
             }
-            iParamLocation = sbit.ToString().IndexOf("HTTPSProxyAuthenticator");
+            iParamLocation = sbTorrc.ToString().IndexOf("HTTPSProxyAuthenticator");
             if (iParamLocation != -1)
             {
                 int iParamLocation2 = 0;
-                iParamLocation2 = sbit.ToString().IndexOf("\r\n", iParamLocation);
+                iParamLocation2 = sbTorrc.ToString().IndexOf("\r\n", iParamLocation);
                 if (iParamLocation2 > 0)
                 {
-                    sbit.Replace(sbit.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "");
+                    sbTorrc.Replace(sbTorrc.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "");
                 }
             }
-            iParamLocation = sbit.ToString().IndexOf("Socks5ProxyUsername");
+            iParamLocation = sbTorrc.ToString().IndexOf("Socks5ProxyUsername");
             if (iParamLocation != -1)
             {
                 int iParamLocation2 = 0;
-                iParamLocation2 = sbit.ToString().IndexOf("\r\n", iParamLocation);
+                iParamLocation2 = sbTorrc.ToString().IndexOf("\r\n", iParamLocation);
                 if (iParamLocation2 > 0)
                 {
-                    sbit.Replace(sbit.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "");
+                    sbTorrc.Replace(sbTorrc.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "");
                 }
             }
-            iParamLocation = sbit.ToString().IndexOf("Socks5ProxyPassword");
+            iParamLocation = sbTorrc.ToString().IndexOf("Socks5ProxyPassword");
             if (iParamLocation != -1)
             {
                 int iParamLocation2 = 0;
-                iParamLocation2 = sbit.ToString().IndexOf("\r\n", iParamLocation);
+                iParamLocation2 = sbTorrc.ToString().IndexOf("\r\n", iParamLocation);
                 if (iParamLocation2 > 0)
                 {
-                    sbit.Replace(sbit.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "");
+                    sbTorrc.Replace(sbTorrc.ToString().Substring(iParamLocation, iParamLocation2 - iParamLocation), "");
                 }
             }
 
@@ -491,14 +491,14 @@ namespace RENVOBEX
                     if (int.TryParse(tbPort.Text, out iProxyPort) && iProxyPort > 0 && iProxyPort < 65536)
                     {
                         RENVOBEX.Properties.Settings.Default.ProxyPort = iProxyPort;
-                        // AppendLine ends the proxy line with a CRLF, and the AppendLine into sbit
+                        // AppendLine ends the proxy line with a CRLF, and the AppendLine into sbTorrc
                         // adds another. The result is "HTTPProxy host:8080" followed by a blank
                         // line.
                         sbProxyParams.Append(":");
                         sbProxyParams.AppendLine(iProxyPort.ToString());
                     }
                     //save proxy parameters to Tor config
-                    sbit.AppendLine(sbProxyParams.ToString());
+                    sbTorrc.AppendLine(sbProxyParams.ToString());
 
 
 
@@ -531,7 +531,7 @@ namespace RENVOBEX
                             sbProxyParams.Append("Socks5ProxyUsername ");
                             sbProxyParams.AppendLine(tbUsername.Text);
                             //save proxy parameters to Tor config
-                            sbit.AppendLine(sbProxyParams.ToString());
+                            sbTorrc.AppendLine(sbProxyParams.ToString());
 
                             sbProxyParams.Clear();
                         }
@@ -550,14 +550,14 @@ namespace RENVOBEX
                                 sbProxyParams.AppendLine(tbPassword.Password);
                             }
                             //save proxy parameters to Tor config
-                            sbit.AppendLine(sbProxyParams.ToString());
+                            sbTorrc.AppendLine(sbProxyParams.ToString());
                         }
                     }
                 }
             }
 
             //save proxy parameters to torrc file
-            Tor.WriteTorrc(sbit.ToString());
+            Tor.WriteTorrc(sbTorrc.ToString());
 
             //save programs list option
             if (rbtnSaveProgramsList.IsChecked == true)
@@ -1209,7 +1209,7 @@ namespace RENVOBEX
             if (rbtnSaveProgramsList.IsChecked == true)
             {
                 StringCollection ProgrNames = new StringCollection();
-                StringCollection ProgrNamesIE02 = new StringCollection();
+                StringCollection ProgrPaths = new StringCollection();
                 StringCollection CountriesSelected = new StringCollection();
 
                 foreach (string item in RENVOBEX.Properties.Settings.Default.ProgramsNames)
@@ -1221,7 +1221,7 @@ namespace RENVOBEX
                 foreach (string item in RENVOBEX.Properties.Settings.Default.ProgramsPaths)
                 {
                     var path = item;
-                    ProgrNamesIE02.Add(path);
+                    ProgrPaths.Add(path);
                 }
 
                 foreach (string item in RENVOBEX.Properties.Settings.Default.SelectedCountriesList)
@@ -1240,7 +1240,7 @@ namespace RENVOBEX
                 }
 
 
-                foreach (string item in ProgrNamesIE02)
+                foreach (string item in ProgrPaths)
                 {
                     var path = item;
                     RENVOBEX.Properties.Settings.Default.ProgramsPaths.Add(path);

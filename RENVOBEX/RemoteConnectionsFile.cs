@@ -16,8 +16,8 @@ internal sealed class RemoteConnectionsFile : ConnectionStoreBase
     {
         // The directory depends on both the platform and the product family, so each pair gets its
         // own connections file.
-        string path = StoragePaths.th(platformType, productFamilyId);
-        this.tb(System.IO.Path.Combine(path, StorageFileNames.vh()));
+        string path = StoragePaths.GetFolder(platformType, productFamilyId);
+        this.SetPath(System.IO.Path.Combine(path, StorageFileNames.RemoteConnections()));
     }
 
     /// <summary>
@@ -47,7 +47,7 @@ internal sealed class RemoteConnectionsFile : ConnectionStoreBase
         localRemoteConnections = this.ShuffleRemoteServices(localRemoteConnections);
         // The base class serialises the object and encrypts it with the given key; the same key is
         // needed to read it back.
-        return this.tc(RemoteConnectionsFile.xmlSerializer, symmetricKey, localRemoteConnections);
+        return this.Save(RemoteConnectionsFile.xmlSerializer, symmetricKey, localRemoteConnections);
     }
 
     /// <summary>
@@ -68,7 +68,7 @@ internal sealed class RemoteConnectionsFile : ConnectionStoreBase
         // using it.
         localRemoteConnections = null;
         object obj;
-        if (!this.td(RemoteConnectionsFile.xmlSerializer, symmetricKey, out obj))
+        if (!this.TryLoad(RemoteConnectionsFile.xmlSerializer, symmetricKey, out obj))
         {
             return false;
         }

@@ -6,7 +6,7 @@ internal static class StoragePaths
     /// <summary>
     /// Получает папку файлов платформы и семейства продуктов; создаёт её, если её нет.
     /// </summary>
-    public static string th(ItpLibraryNet.Bo.PlatformType platformType, System.Guid productFamilyId)
+    public static string GetFolder(ItpLibraryNet.Bo.PlatformType platformType, System.Guid productFamilyId)
     {
         string path = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "ItpLibraryNet", platformType.ToString(), productFamilyId.ToString());
         System.IO.Directory.CreateDirectory(path);
@@ -22,7 +22,7 @@ internal static class StorageFileNames
     /// <summary>
     /// Имя файла настроек подключений.
     /// </summary>
-    public static string vh()
+    public static string RemoteConnections()
     {
         return "RemoteConnections.dat";
     }

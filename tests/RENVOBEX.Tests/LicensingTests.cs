@@ -69,7 +69,7 @@ namespace RENVOBEX.Tests
             }
             finally
             {
-                Directory.Delete(StoragePaths.th(default(ItpLibraryNet.Bo.PlatformType), family), true);
+                Directory.Delete(StoragePaths.GetFolder(default(ItpLibraryNet.Bo.PlatformType), family), true);
             }
         }
 
