@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Diagnostics;
 using System.IO;
 using System.Security.Principal;
-using System.Text;
 
 namespace RENVOBEX
 {

@@ -101,40 +101,6 @@ namespace RENVOBEX
 
         public void tcpConnected(UInt64 id, NF_TCP_CONN_INFO connInfo)
         {
-            String s = "TCP id=" + id + " ";
-            s += (connInfo.direction == (byte)NF_DIRECTION.NF_D_IN) ? "[in]" : "[out]";
-            s += " process: ";
-
-            try
-            {
-                Process proc = Process.GetProcessById((int)connInfo.processId);
-                if (proc != null)
-                {
-                    s += proc.MainModule.FileName;
-                }
-            }
-            catch (Exception)
-            {
-            }
-
-            s += "\n";
-
-            try
-            {
-                SocketAddress local = NFUtil.convertAddress(connInfo.localAddress);
-                s += NFUtil.addressToString(local);
-                s += "<->";
-
-                SocketAddress remote = NFUtil.convertAddress(connInfo.remoteAddress);
-                s += NFUtil.addressToString(remote);
-            }
-            catch (Exception)
-            {
-            }
-
-            s += " ";
-
-
             // The handshake goes only on outbound connections flagged in tcpConnectRequest, and is
             // sent before any application data.
             if (((connInfo.filteringFlag & (uint)NF_FILTERING_FLAG.NF_FILTER) > 0) && (connInfo.direction == (byte)NF_DIRECTION.NF_D_OUT))
@@ -166,7 +132,7 @@ namespace RENVOBEX
                             //ignore ipv6
                             if (originalAddress.Family == AddressFamily.InterNetworkV6) return;
 
-                            IPEndPoint ipep = new IPEndPoint((long)0, (int)0);
+                            IPEndPoint ipep = new IPEndPoint(0, 0);
                             IPEndPoint origEP = (IPEndPoint)ipep.Create(originalAddress);
 
                             SOCKS4_REQUEST socksReq = new SOCKS4_REQUEST();
@@ -191,10 +157,6 @@ namespace RENVOBEX
 
         public void tcpClosed(UInt64 id, NF_TCP_CONN_INFO connInfo)
         {
-            String s = "TCP id=" + id + " ";
-            s += (connInfo.direction == (byte)NF_DIRECTION.NF_D_IN) ? "[in]" : "[out]";
-            s += " closed ";
-
             if (m_proxyType != PROXY_TYPE.PT_NONE) 
             {
                 connInfoMap.Remove(id);
@@ -211,8 +173,6 @@ namespace RENVOBEX
 
         public unsafe void tcpReceive(UInt64 id, byte* buf, Int32 len)
         {
-            String s = "TCP id=" + id + " receive len=" + len ;
-
             if (m_proxyType != PROXY_TYPE.PT_NONE) 
             {
                 // The first data on a tracked connection is the proxy's handshake reply. It is
@@ -244,8 +204,6 @@ namespace RENVOBEX
 
         public unsafe void tcpSend(UInt64 id, byte* buf, Int32 len)
         {
-            String s = "TCP id=" + id + " send len=" + len;
-
             byte[] bytesBuffer = new byte[len];
             Marshal.Copy((IntPtr)buf, bytesBuffer, 0, len);
 
@@ -321,7 +279,6 @@ namespace RENVOBEX
                 // local resolver; all other datagrams pass unchanged.
                 if (port == Properties.Settings.Default.AnonDNSPort.ToString()) 
                 {
-                    Encoding iso = Encoding.GetEncoding("ISO-8859-1");
                     //resend to localhost on the AnonDNSPort and remember the original address for the reply
 
                     IPAddress addr2 = IPAddress.Parse(hostname);

@@ -261,7 +261,7 @@ namespace RENVOBEX
             // Tor starts on its own thread. LaunchTor shows a message box if tor.exe is missing.
             new Thread(LaunchTor) { Name = "Launch Tor thread" }.Start();
             // Runs once the window is up; a failed download ends in App_DispatcherUnhandledException.
-            Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, (Action)CheckUpdates);
+            Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, CheckUpdates);
 
             //nfapinet
             //Init
@@ -332,26 +332,25 @@ namespace RENVOBEX
         private void LoadSettings()
         {
             //List all anonymized programs
-            IntPtr pointer;
             SHFILEINFO fileinfo = new SHFILEINFO();
             ProgramsCollection.Clear();
             // Entry i of ProgramsNames belongs with entry i of ProgramsPaths. ProgramsInList is
             // the number of such pairs and must not exceed the Count of either list.
             for (int i = 0; i < Properties.Settings.Default.ProgramsInList; i++)
             {
-                string param1 = Properties.Settings.Default.ProgramsNames[i];
-                string param2 = Properties.Settings.Default.ProgramsPaths[i];
+                string name = Properties.Settings.Default.ProgramsNames[i];
+                string path = Properties.Settings.Default.ProgramsPaths[i];
                 // Entries whose path is empty or just two quote characters are skipped, and so are
                 // those whose icon handle comes back zero. They stay in the settings lists but are
                 // not shown.
-                if (!String.IsNullOrEmpty(Properties.Settings.Default.ProgramsPaths[i]) && Properties.Settings.Default.ProgramsPaths[i] != "\"\"")
+                if (!String.IsNullOrEmpty(path) && path != "\"\"")
                 {
-                    pointer = Win32.SHGetFileInfo(Properties.Settings.Default.ProgramsPaths[i], 0, ref fileinfo, (uint)Marshal.SizeOf(fileinfo), 0x000000100);
+                    Win32.SHGetFileInfo(path, 0, ref fileinfo, (uint)Marshal.SizeOf(fileinfo), 0x000000100);
                     System.Drawing.Icon IconX = null;
                     if (fileinfo.hIcon.ToString() != "0")
                     {
                         IconX = System.Drawing.Icon.FromHandle(fileinfo.hIcon);
-                        ProgramsCollection.Add(new Program(Properties.Settings.Default.ProgramsNames[i], Properties.Settings.Default.ProgramsPaths[i], IconX));
+                        ProgramsCollection.Add(new Program(name, path, IconX));
                     }
                 }
             }
@@ -1013,11 +1012,9 @@ namespace RENVOBEX
             long bufferSize = inputStream.Length < BUFFER_SIZE ? inputStream.Length : BUFFER_SIZE;
             byte[] buffer = new byte[bufferSize];
             int bytesRead = 0;
-            long bytesWritten = 0;
             while ((bytesRead = inputStream.Read(buffer, 0, buffer.Length)) != 0)
             {
                 outputStream.Write(buffer, 0, bytesRead);
-                bytesWritten += bufferSize;
             }
         }
 
@@ -1029,13 +1026,11 @@ namespace RENVOBEX
         /// </summary>
         public static string GetTranslation(string StringName, string SectionName)
         {
-            XmlDocument doc = new XmlDocument();
             try
             {
                 XmlNodeList xnl = CurrentLanguage.XML.DocumentElement.ChildNodes;
                 foreach (XmlNode xn in xnl)
                 {
-                    string LangSection = xn.Attributes["name"].Value;
                     if (xn.Attributes["name"].Value == SectionName)
                     {
                         XmlNodeList LangTranslateString = xn.ChildNodes;
@@ -1131,7 +1126,7 @@ namespace RENVOBEX
         {
             // This method also runs from the auto-change timer. It never runs on the UI thread, so
             // UI changes go through the dispatcher.
-            this.Dispatcher.Invoke((Action)(() => { SetWaitingState(); }));
+            this.Dispatcher.Invoke(() => { SetWaitingState(); });
 
             //Присвоит вкладышу "Защита" значок ожидания, деактивирует все лежащие на нем кнопки
             string newTorrc = Tor.DefaultTorrc + "StrictNodes 1\r\nExitNodes {US},{SE},{NL}\r\n";
@@ -1148,7 +1143,7 @@ namespace RENVOBEX
             Tor.WriteTorrc(backupTorrc);
             Tor.SendReload();
             Thread.Sleep(2000);
-            this.Dispatcher.Invoke((Action)(() => { RemoveWaitingState(); }));
+            this.Dispatcher.Invoke(() => { RemoveWaitingState(); });
         }
 
         private void AddProgram(object sender, RoutedEventArgs e)
@@ -1178,7 +1173,7 @@ namespace RENVOBEX
                     newProduct = newProduct.Remove(0, i + 1);
                 }
                 SHFILEINFO fileinfo = new SHFILEINFO();
-                IntPtr pointer = Win32.SHGetFileInfo(newDescription, 0, ref fileinfo, (uint)Marshal.SizeOf(fileinfo), 0x000000100);
+                Win32.SHGetFileInfo(newDescription, 0, ref fileinfo, (uint)Marshal.SizeOf(fileinfo), 0x000000100);
                 System.Drawing.Icon IconX = System.Drawing.Icon.FromHandle(fileinfo.hIcon);
                 if (!String.IsNullOrEmpty(newDescription))
                 {
@@ -1208,7 +1203,7 @@ namespace RENVOBEX
                 newProduct = newProduct.Remove(0, i + 1);
             }
             SHFILEINFO fileinfo = new SHFILEINFO();
-            IntPtr pointer = Win32.SHGetFileInfo(newDescription, 0, ref fileinfo, (uint)Marshal.SizeOf(fileinfo), 0x000000100);
+            Win32.SHGetFileInfo(newDescription, 0, ref fileinfo, (uint)Marshal.SizeOf(fileinfo), 0x000000100);
             System.Drawing.Icon IconX = System.Drawing.Icon.FromHandle(fileinfo.hIcon);
             if (!String.IsNullOrEmpty(newDescription))
             {
@@ -1235,7 +1230,7 @@ namespace RENVOBEX
                 newProduct = newProduct.Remove(0, i + 1);
             }
             SHFILEINFO fileinfo = new SHFILEINFO();
-            IntPtr pointer = Win32.SHGetFileInfo(newDescription, 0, ref fileinfo, (uint)Marshal.SizeOf(fileinfo), 0x000000100);
+            Win32.SHGetFileInfo(newDescription, 0, ref fileinfo, (uint)Marshal.SizeOf(fileinfo), 0x000000100);
             System.Drawing.Icon IconX = System.Drawing.Icon.FromHandle(fileinfo.hIcon);
             if (!String.IsNullOrEmpty(newDescription))
             {
@@ -1319,16 +1314,14 @@ namespace RENVOBEX
         /// </summary>
         public void GetCountriesListThread()
         {
-            int hasData;
             Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             bool hasSock = Tor.SetNewConnection(sock);
             StringBuilder rv = new StringBuilder();
-            StringBuilder active = new StringBuilder();
             StringBuilder all = new StringBuilder();
             Tor.WorkCountriesList.Clear();
             Tor.ExitListNames.Clear();
             Tor.ExitListIPs.Clear();
-            this.Dispatcher.Invoke((Action)(() => { Tor.ExitCountriesList.Clear(); }));
+            this.Dispatcher.Invoke(() => { Tor.ExitCountriesList.Clear(); });
             // When no control connection can be opened, nothing is done and the progress bar keeps
             // running.
             if (hasSock)
@@ -1336,8 +1329,6 @@ namespace RENVOBEX
                 //Запрашиваем у TOR список всех маршрутизаторов с выходом и заносим их в ExitListNames[]
                 rv.Append(Tor.SendSignal("GETINFO ns/all\r\n", sock));
                 sock.Close();
-                StringBuilder ExitRelays = new StringBuilder();
-                hasData = rv.Length;
                 string[] tmpstr = rv.ToString().Split('\n');
                 for (int i = 0; i < tmpstr.Length; i++)
                 {
@@ -1352,7 +1343,7 @@ namespace RENVOBEX
                             {
                                 s++;
                             }
-                            string flags = tmpstr[s].ToString();
+                            string flags = tmpstr[s];
 
                             //Отсекаем узлы без флага exit
                             if (flags.Split().Contains("Exit"))
@@ -1360,10 +1351,10 @@ namespace RENVOBEX
                                 // Split() with no arguments splits on any whitespace. An "r" line
                                 // reads "r nickname identity digest date time IP ORPort DirPort",
                                 // so index 1 is the nickname and index 6 the IPv4 address.
-                                string[] IPs = tmpstr[i].ToString().Split();
+                                string[] IPs = tmpstr[i].Split();
 
                                 //Тоже отсекаем без имений
-                                if (IPs[1].ToString() != "Unnamed" && IPs[1].ToString() != "TorKServer" && !IPs[1].ToString().Contains("-"))
+                                if (IPs[1] != "Unnamed" && IPs[1] != "TorKServer" && !IPs[1].Contains("-"))
                                 {
                                     // Relays named Unnamed or TorKServer, and any name containing
                                     // a hyphen, are skipped. ExitListNames and ExitListIPs are
@@ -1456,26 +1447,26 @@ namespace RENVOBEX
                     // Dispatcher.Invoke blocks until the lambda has run on the UI thread, so the
                     // lambda reads i before the loop moves on. With BeginInvoke the lambdas could
                     // see a later i, up to WorkCountriesList.Count, which is out of range.
-                    this.Dispatcher.Invoke((Action)(() => { Tor.ExitCountriesList.Add(Tor.WorkCountriesList.ElementAt(i)); }));
+                    this.Dispatcher.Invoke(() => { Tor.ExitCountriesList.Add(Tor.WorkCountriesList.ElementAt(i)); });
                 }
 
                 // Passing null to BeginAnimation stops the loop, so the bar stays at the value
                 // just set.
-                this.Dispatcher.Invoke((Action)(() => { pbProgress.Value = 100; pbProgress.BeginAnimation(ProgressBar.ValueProperty, null); }));
-                this.Dispatcher.Invoke((Action)(() => { dgCountriesList.Items.Refresh(); }));
+                this.Dispatcher.Invoke(() => { pbProgress.Value = 100; pbProgress.BeginAnimation(ProgressBar.ValueProperty, null); });
+                this.Dispatcher.Invoke(() => { dgCountriesList.Items.Refresh(); });
 
-                this.Dispatcher.Invoke((Action)(() => { dgCountriesList.Items.SortDescriptions.Clear(); }));
+                this.Dispatcher.Invoke(() => { dgCountriesList.Items.SortDescriptions.Clear(); });
 
                 string propertyName = "Number";
                 // Countries with the most exit relays come first.
-                this.Dispatcher.Invoke((Action)(() => { dgCountriesList.Items.SortDescriptions.Add(new System.ComponentModel.SortDescription(propertyName, System.ComponentModel.ListSortDirection.Descending)); }));
+                this.Dispatcher.Invoke(() => { dgCountriesList.Items.SortDescriptions.Add(new System.ComponentModel.SortDescription(propertyName, System.ComponentModel.ListSortDirection.Descending)); });
 
-                this.Dispatcher.Invoke((Action)(() => { tbCountriesTotal.Text = GetTranslation("Countries total", "Country selection tab"); }));
-                this.Dispatcher.Invoke((Action)(() => { tbCountriesTotal.Text += " "; }));
-                this.Dispatcher.Invoke((Action)(() => { tbCountriesTotal.Text += Tor.WorkCountriesList.Count().ToString(); }));
-                this.Dispatcher.Invoke((Action)(() => { tbExitsTotal.Text = GetTranslation("Exit relays total", "Network tab"); }));
-                this.Dispatcher.Invoke((Action)(() => { tbExitsTotal.Text += " "; }));
-                this.Dispatcher.Invoke((Action)(() => { tbExitsTotal.Text += Tor.ExitListIPs.Count().ToString(); }));
+                this.Dispatcher.Invoke(() => { tbCountriesTotal.Text = GetTranslation("Countries total", "Country selection tab"); });
+                this.Dispatcher.Invoke(() => { tbCountriesTotal.Text += " "; });
+                this.Dispatcher.Invoke(() => { tbCountriesTotal.Text += Tor.WorkCountriesList.Count().ToString(); });
+                this.Dispatcher.Invoke(() => { tbExitsTotal.Text = GetTranslation("Exit relays total", "Network tab"); });
+                this.Dispatcher.Invoke(() => { tbExitsTotal.Text += " "; });
+                this.Dispatcher.Invoke(() => { tbExitsTotal.Text += Tor.ExitListIPs.Count().ToString(); });
             }
         }
 
@@ -1544,8 +1535,6 @@ namespace RENVOBEX
                         strTorrc.Remove(index, (end - index));
                     }
                 }
-                string torrcNoExits = strTorrc.ToString();
-                torrcNoExits += "\r\n";
             }
 
             //Формирует строку CountryCodesList вида {RU},{US} и записывает ExitNodes в torrc.
@@ -1598,11 +1587,11 @@ namespace RENVOBEX
             doubleAnimation.RepeatBehavior = RepeatBehavior.Forever;
             pbProgress.BeginAnimation(ProgressBar.ValueProperty, doubleAnimation);
             //перезагружает tor и запрашивает новые маршруты, чтобы tor использовал новый список стран.
-            bool sigReload = Tor.SendSimpleSignal("SIGNAL RELOAD\r\n");
+            Tor.SendSimpleSignal("SIGNAL RELOAD\r\n");
             // RELOAD makes Tor read the new ExitNodes, and NEWNYM makes it use fresh circuits for
             // new connections. Together they let the country choice apply without waiting for old
             // circuits to expire.
-            bool sigNewnym = Tor.SendSimpleSignal("SIGNAL NEWNYM\r\n");
+            Tor.SendSimpleSignal("SIGNAL NEWNYM\r\n");
             pbProgress.Value = 100;
             pbProgress.BeginAnimation(ProgressBar.ValueProperty, null);
             MessageBox.Show(GetTranslation("Countries selected", "Messages"));
@@ -1704,7 +1693,6 @@ namespace RENVOBEX
                     SlowRouters = Tor.NetworkMap.Where(r => r.DisplayBandwidth < SpeedLimit * 1024);
                 }
 
-                int SlowRoutersCount = SlowRouters.Count();
                 //составляем команду ExcludeNodes, которую в torrc записываем.
                 StringBuilder ExcludeNodes = new StringBuilder();
                 ExcludeNodes.Append("ExcludeNodes ");
@@ -1786,8 +1774,8 @@ namespace RENVOBEX
             String SpeedSettings = "";
             Nullable <bool> bIsFreeBandwidthSpeed = false;
             // Controls belong to the UI thread, so their values are read through the dispatcher.
-            this.Dispatcher.Invoke((Action)(() => { SpeedSettings = cbSpeedSettings.Text; }));
-            this.Dispatcher.Invoke((Action)(() => { bIsFreeBandwidthSpeed = rbtnFreeBandwidthSpeed.IsChecked; }));
+            this.Dispatcher.Invoke(() => { SpeedSettings = cbSpeedSettings.Text; });
+            this.Dispatcher.Invoke(() => { bIsFreeBandwidthSpeed = rbtnFreeBandwidthSpeed.IsChecked; });
             if (!string.IsNullOrWhiteSpace(SpeedSettings))
             {
                 SpeedLimit = Convert.ToDouble(SpeedSettings, System.Globalization.CultureInfo.InvariantCulture);
@@ -1852,10 +1840,10 @@ namespace RENVOBEX
             Response.Append(GetTranslation("Last update", "Speed tab"));
             Response.Append(" ");
             Response.AppendLine(DateTime.Now.ToString());
-            this.Dispatcher.Invoke((Action)(() => { tbSpeedSettingsStatus.Text = Response.ToString(); }));
+            this.Dispatcher.Invoke(() => { tbSpeedSettingsStatus.Text = Response.ToString(); });
             Properties.Settings.Default.SpeedSettingsStatus = Response.ToString();
             Properties.Settings.Default.Save();
-            this.Dispatcher.Invoke((Action)(() => { pbSpeedProgress.Value = 100; pbSpeedProgress.BeginAnimation(ProgressBar.ValueProperty, null); }));
+            this.Dispatcher.Invoke(() => { pbSpeedProgress.Value = 100; pbSpeedProgress.BeginAnimation(ProgressBar.ValueProperty, null); });
             if (App.IsTestMode)
             {
                 //write a file for checking in tests
@@ -2534,8 +2522,8 @@ namespace RENVOBEX
             // the buttons disabled by SetWaitingState stay disabled.
             if (strTorLogEntry.ToString().Contains("Bootstrapped 100%"))
             {
-                this.Dispatcher.Invoke((Action)(() => { RemoveWaitingState(); }));
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() => { RemoveWaitingState(); });
+                this.Dispatcher.Invoke(() =>
                 {
                     // Here CheckTrueIP runs on the UI thread. The timer calls it on a thread-pool
                     // thread, which is why it sets the title through the dispatcher.
@@ -2544,7 +2532,7 @@ namespace RENVOBEX
                     CheckTrueIPTimer.Elapsed += new ElapsedEventHandler(CheckTrueIP);
                     CheckTrueIPTimer.AutoReset = true;
                     CheckTrueIPTimer.Enabled = true;
-                }));
+                });
             }
 
             //Если Tor не может выбрать exit, удаляем ExcludeNodes из torrc и перезагружаем конфигурацию.
@@ -2587,21 +2575,21 @@ namespace RENVOBEX
                 // the next start.
                 MessageBox.Show("Restart");
                 // Shutdown belongs to the UI thread; this handler runs on the thread reading Tor's output.
-                this.Dispatcher.Invoke((Action)(() => { Application.Current.Shutdown(); }));
+                this.Dispatcher.Invoke(() => { Application.Current.Shutdown(); });
             }
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 // The line is added to the log tab only after the checks above, with one
                 // dispatcher call per line.
                 tbTorLog.Text += strTorLogEntry.ToString();
-            }));
+            });
             if (IsWaitingState)
             {
                 //Показывает последние сообщения Tor в окне ожидания.
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     tbWaitingState.Text += strTorLogEntry.ToString();
-                }));
+                });
             }
         }
 
@@ -2611,23 +2599,22 @@ namespace RENVOBEX
         /// </summary>
         private void TorErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
-            string tmpstr = e.Data;
             if (!String.IsNullOrEmpty(e.Data))
             {
                 strTorLogEntry.Clear();
                 strTorLogEntry.Append("Error: ");
                 strTorLogEntry.AppendLine(e.Data);
                 App.WriteToLog("Tor error: " + e.Data);
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     tbTorLog.Text += strTorLogEntry.ToString();
-                }));
+                });
                 if (IsWaitingState)
                 {
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         tbWaitingState.Text += strTorLogEntry.ToString();
-                    }));
+                    });
                 }
             }
         }
@@ -2680,8 +2667,8 @@ namespace RENVOBEX
             tbWaitingState.Clear();
             // On the UI thread Dispatcher.Invoke runs the lambda at once, so these calls act like
             // direct ones.
-            this.Dispatcher.Invoke((Action)(() => { tbWaitingState.Clear(); }));
-            this.Dispatcher.Invoke((Action)(() => { tbWaitingState.Visibility = System.Windows.Visibility.Collapsed; }));
+            this.Dispatcher.Invoke(() => { tbWaitingState.Clear(); });
+            this.Dispatcher.Invoke(() => { tbWaitingState.Visibility = System.Windows.Visibility.Collapsed; });
             SetAnonymityStatus(AnonymityStatus.OK);
         }
 
@@ -3200,8 +3187,7 @@ namespace RENVOBEX
             }
             else
             {
-                Router r = new Router("");
-                r = (Router)dgNetworkMap.SelectedItem;
+                Router r = (Router)dgNetworkMap.SelectedItem;
                 CurrentRouter.Clear();
                 CurrentRouter.Add(new RouterDetailsEntry() { Name = GetTranslation("Relay name", "Network tab"), Value = r.Name });
                 CurrentRouter.Add(new RouterDetailsEntry() { Name = GetTranslation("IP address", "Network tab"), Value = r.IP });
@@ -3281,10 +3267,10 @@ namespace RENVOBEX
             //function called by timer
             if (bNetworkMapUpdated == true)
             {
-                this.Dispatcher.Invoke((Action)(() => { pbNetworkInfo.Value = 100; pbNetworkInfo.BeginAnimation(ProgressBar.ValueProperty, null); })); //Чистый кружочек
-                this.Dispatcher.Invoke((Action)(() => { dgNetworkMap.Items.Refresh(); }));  //Обновить
-                this.Dispatcher.Invoke((Action)(() => { cbRelaysCountry.Items.Clear(); }));
-                this.Dispatcher.Invoke((Action)(() => { cbRelaysCountry.Items.Add(GetTranslation("All", "Common")); }));
+                this.Dispatcher.Invoke(() => { pbNetworkInfo.Value = 100; pbNetworkInfo.BeginAnimation(ProgressBar.ValueProperty, null); }); //Чистый кружочек
+                this.Dispatcher.Invoke(() => { dgNetworkMap.Items.Refresh(); });  //Обновить
+                this.Dispatcher.Invoke(() => { cbRelaysCountry.Items.Clear(); });
+                this.Dispatcher.Invoke(() => { cbRelaysCountry.Items.Add(GetTranslation("All", "Common")); });
 
                 int countriescount = Tor.AllRoutersCountries.Count;
                 Tor.AllRoutersCountries.Sort();
@@ -3293,10 +3279,10 @@ namespace RENVOBEX
                     string tmpc = Tor.AllRoutersCountries[i];
                     // tmpc is declared inside the loop, so each lambda gets its own copy of the
                     // country name rather than sharing one variable.
-                    this.Dispatcher.Invoke((Action)(() => { cbRelaysCountry.Items.Add(tmpc); }));
+                    this.Dispatcher.Invoke(() => { cbRelaysCountry.Items.Add(tmpc); });
                 }
 
-                this.Dispatcher.Invoke((Action)(() => {
+                this.Dispatcher.Invoke(() => {
 
                     if(string.IsNullOrWhiteSpace(Properties.Settings.Default.NetworkFiltersCountry))
                     {
@@ -3307,20 +3293,20 @@ namespace RENVOBEX
                         cbRelaysCountry.Text = Properties.Settings.Default.NetworkFiltersCountry;
                         
                     }
-                }));
+                });
 
                 StringBuilder show = new StringBuilder();
                 show.Append(GetTranslation("Relays total", "Network tab"));
                 show.Append(" ");
                 show.Append(Tor.NetworkMap.Count.ToString());
-                this.Dispatcher.Invoke((Action)(() => { TotalNetworkRouters.Content = show.ToString(); }));
+                this.Dispatcher.Invoke(() => { TotalNetworkRouters.Content = show.ToString(); });
 
                 IEnumerable<Router> ExitRelays = Tor.NetworkMap.Where(router => router.IsExit);
                 show.Clear();
                 show.Append(GetTranslation("Exit relays total", "Network tab"));
                 show.Append(" ");
                 show.Append(ExitRelays.Count().ToString());
-                this.Dispatcher.Invoke((Action)(() => { TotalNetworkExits.Content = show.ToString(); }));
+                this.Dispatcher.Invoke(() => { TotalNetworkExits.Content = show.ToString(); });
 
                 show.Clear();
                 show.Append(GetTranslation("Average bandwidth total", "Network tab"));
@@ -3337,7 +3323,7 @@ namespace RENVOBEX
                 show.Append(totalBandWidth.ToString());
                 show.Append(" ");
                 show.Append(GetTranslation("MB/s", "Network tab"));
-                this.Dispatcher.Invoke((Action)(() => { TotalNetworkBandwidth.Content = show.ToString(); }));
+                this.Dispatcher.Invoke(() => { TotalNetworkBandwidth.Content = show.ToString(); });
 
                 show.Clear();
                 show.Append(GetTranslation("Free bandwdth total", "Network tab"));
@@ -3355,7 +3341,7 @@ namespace RENVOBEX
                 show.Append(totalBandWidthFree.ToString());
                 show.Append(" ");
                 show.Append(GetTranslation("MB/s", "Network tab"));
-                this.Dispatcher.Invoke((Action)(() => { TotalNetworkBandwidthFree.Content = show.ToString(); }));
+                this.Dispatcher.Invoke(() => { TotalNetworkBandwidthFree.Content = show.ToString(); });
 
                 show.Clear();
                 show.Append(GetTranslation("Relays overload total", "Network tab"));
@@ -3375,7 +3361,7 @@ namespace RENVOBEX
                 show.Append(Math.Abs(totalBandWidthOverload).ToString());
                 show.Append(" ");
                 show.Append(GetTranslation("MB/s", "Network tab"));
-                this.Dispatcher.Invoke((Action)(() => { TotalNetworkOverload.Content = show.ToString(); }));
+                this.Dispatcher.Invoke(() => { TotalNetworkOverload.Content = show.ToString(); });
 
                 show.Clear();
                 show.Append(GetTranslation("Network load total", "Network tab"));
@@ -3385,7 +3371,7 @@ namespace RENVOBEX
                 long totalBandWidthLoad = (Convert.ToInt64(totalBandWidth) - totalBandWidthFree - totalBandWidthOverload) * 100 / Convert.ToInt64(totalBandWidth);
                 show.Append(totalBandWidthLoad.ToString());
                 show.Append("%");
-                this.Dispatcher.Invoke((Action)(() => { TotalNetworkLoad.Content = show.ToString(); }));
+                this.Dispatcher.Invoke(() => { TotalNetworkLoad.Content = show.ToString(); });
 
 
                 bNetworkMapUpdated = false;
@@ -3479,7 +3465,7 @@ namespace RENVOBEX
             show2.Append(totalBandWidthFree.ToString());
             show2.Append(" ");
             show2.Append(GetTranslation("MB/s", "Network tab"));
-            this.Dispatcher.Invoke((Action)(() => { TotalNetworkBandwidthFree.Content = show2.ToString(); }));
+            this.Dispatcher.Invoke(() => { TotalNetworkBandwidthFree.Content = show2.ToString(); });
 
             show2.Clear();
             long totalBandWidthOverload = 0;
@@ -3678,7 +3664,6 @@ namespace RENVOBEX
                                         {
                                             CurrentCircuit.MiddleFingerprint = Node.Substring(1, index1 - 1);
                                             IEnumerable<Router> availableMiddle = Tor.NetworkMap.Where(router => router.Fingerprint == CurrentCircuit.MiddleFingerprint);
-                                            int middle_count = availableMiddle.Count();
                                             if (availableMiddle.Count() != 0)
                                             {
                                                 CurrentCircuit.MiddleName = availableMiddle.ElementAt(0).Name;
@@ -3810,7 +3795,6 @@ namespace RENVOBEX
                                         {
                                             CurrentCircuit.MiddleFingerprint = Node.Substring(1, index1 - 1);
                                             IEnumerable<Router> availableMiddle = Tor.NetworkMap.Where(router => router.Fingerprint == CurrentCircuit.MiddleFingerprint);
-                                            int middle_count = availableMiddle.Count();
                                             if (availableMiddle.Count() != 0)
                                             {
                                                 CurrentCircuit.MiddleName = availableMiddle.ElementAt(0).Name;
@@ -3868,18 +3852,13 @@ namespace RENVOBEX
 
                 }
             }
-            this.Dispatcher.Invoke((Action)(() => { dgCircuitsInfo.Items.Refresh(); }));
+            this.Dispatcher.Invoke(() => { dgCircuitsInfo.Items.Refresh(); });
         }
 
         private void btnSetNewCircut_Click(object sender, RoutedEventArgs e)
         {
             //кнопка применения нового маршрута
             StringBuilder req = new StringBuilder();
-            int CircuitID = 0;
-            if (dgCircuitsInfo.SelectedIndex != -1)
-            {
-                CircuitID = ((Circuit)dgCircuitsInfo.SelectedItem).ID;
-            }
             // "EXTENDCIRCUIT 0" asks Tor to build a new circuit through the listed hops in order:
             // entry, middle, exit. A stored fingerprint is used where there is one, the nickname
             // otherwise.
@@ -3921,7 +3900,7 @@ namespace RENVOBEX
                 req.Append("\r\n");
             }
 
-            string reply = (Tor.SendSignal(req.ToString()));
+            string reply = Tor.SendSignal(req.ToString());
             // A reply without "EXTENDED" counts as failure and returns without a message.
             if (!(reply.IndexOf("EXTENDED") != -1))
             {
@@ -4008,7 +3987,7 @@ namespace RENVOBEX
             }
             // Called from the timer on a thread-pool thread, so the title is set through the
             // dispatcher. Without an IP, only the name and version are shown.
-            this.Dispatcher.Invoke((Action)(() => { ((MainWindow)Application.Current.MainWindow).Title = title.ToString(); }));
+            this.Dispatcher.Invoke(() => { ((MainWindow)Application.Current.MainWindow).Title = title.ToString(); });
 
         }
     }

@@ -1214,20 +1214,17 @@ namespace RENVOBEX
 
                 foreach (string item in RENVOBEX.Properties.Settings.Default.ProgramsNames)
                 {
-                    var name = item;
-                    ProgrNames.Add(name);
+                    ProgrNames.Add(item);
                 }
 
                 foreach (string item in RENVOBEX.Properties.Settings.Default.ProgramsPaths)
                 {
-                    var path = item;
-                    ProgrPaths.Add(path);
+                    ProgrPaths.Add(item);
                 }
 
                 foreach (string item in RENVOBEX.Properties.Settings.Default.SelectedCountriesList)
                 {
-                    var country = item;
-                    CountriesSelected.Add(country);
+                    CountriesSelected.Add(item);
                 }
 
                 RENVOBEX.Properties.Settings.Default.Reset();
@@ -1235,23 +1232,20 @@ namespace RENVOBEX
                 //put back what user had in his list before reset
                 foreach (string item in ProgrNames)
                 {
-                    var name = item;
-                    RENVOBEX.Properties.Settings.Default.ProgramsNames.Add(name);
+                    RENVOBEX.Properties.Settings.Default.ProgramsNames.Add(item);
                 }
 
 
                 foreach (string item in ProgrPaths)
                 {
-                    var path = item;
-                    RENVOBEX.Properties.Settings.Default.ProgramsPaths.Add(path);
+                    RENVOBEX.Properties.Settings.Default.ProgramsPaths.Add(item);
                 }
                 RENVOBEX.Properties.Settings.Default.ProgramsInList = ProgrNames.Count;
 
 
                 foreach (string item in CountriesSelected)
                 {
-                    var country = item;
-                    RENVOBEX.Properties.Settings.Default.SelectedCountriesList.Add(country);
+                    RENVOBEX.Properties.Settings.Default.SelectedCountriesList.Add(item);
                 }
             }
             else
@@ -1266,11 +1260,10 @@ namespace RENVOBEX
 
 
             //recreate torrc file
-            string torrcmse = Tor.DefaultTorrc;
             // This overwrites torrc entirely, dropping any bridge or proxy lines. The SocksPort
             // 9050 and DNSPort 53 lines match the reset settings. Every line ends in CRLF, which
             // the key lookups in btnOptionsApply_Click rely on.
-            Tor.WriteTorrc(torrcmse);
+            Tor.WriteTorrc(Tor.DefaultTorrc);
         }
 
         private void cbAutoChangeIP_Checked(object sender, RoutedEventArgs e)
