@@ -33,8 +33,7 @@ namespace RENVOBEX
             StringBuilder Version = new StringBuilder();
             Version.Append("Mask Surf Everything");
             Version.Append(" " + MainWindow.GetTranslation("version", "About dialog"));
-            // This literal repeats App.AppVersion; changing one doesn't change the other.
-            Version.Append(" " + "2.0");
+            Version.Append(" " + App.AppVersion);
             this.Version.Content = Version.ToString();
             Version.Clear();
 

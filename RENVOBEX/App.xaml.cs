@@ -21,7 +21,8 @@ namespace RENVOBEX
 
 
         /// <summary>
-        /// Informational only; App itself never checks it against the running Tor.
+        /// The Tor version that CheckUpdates looks up in the update list; it is never checked
+        /// against the running Tor.
         /// </summary>
         public const string TorVersion = "0.2.2.39";
         /// <summary>

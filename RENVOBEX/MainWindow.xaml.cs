@@ -103,7 +103,7 @@ namespace RENVOBEX
             // whatever folder the program was started from.
             Environment.CurrentDirectory = AppContext.BaseDirectory;
 
-            Title = "Mask Surf Everything" + " " + "2.0";
+            Title = "Mask Surf Everything" + " " + App.AppVersion;
 
             // Without the protector module the application is shut down.
             if (!IntelliProtectorService.IntelliProtector.Init())
@@ -169,7 +169,7 @@ namespace RENVOBEX
                 string Version = (string)IS_key.GetValue("Version", "none");
                 if (Version == "none")
                 {
-                    IS_key.SetValue("Version", "2.0");
+                    IS_key.SetValue("Version", App.AppVersion);
                 }
             }
             else
@@ -177,7 +177,7 @@ namespace RENVOBEX
                 Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Melvorio\RENVOBEX");
                 IS_key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Melvorio\RENVOBEX", true);
                 IS_key.SetValue("Language", Properties.Settings.Default.CurrentAppLanguage);
-                IS_key.SetValue("Version", "2.0");
+                IS_key.SetValue("Version", App.AppVersion);
             }
 
             // Another copy is running: this one shuts down before it can touch that copy's Tor.
@@ -2897,14 +2897,14 @@ namespace RENVOBEX
             try
             {
                 // The Tor entries are read from the first child of the root. The entry whose
-                // number equals the fixed version string gives the status.
+                // number equals App.TorVersion gives the status.
                 XmlNode xn = doc.DocumentElement.FirstChild;
                 xnl = xn.ChildNodes;
 
                 foreach (XmlNode xnChild in xnl)
                 {
                     string TorVersion = xnChild.Attributes["number"].Value;
-                    if (TorVersion == "0.2.2.39")
+                    if (TorVersion == App.TorVersion)
                     {
                         TorUptodateStatus = xnChild.Attributes["status"].Value;
                     }
@@ -2924,18 +2924,18 @@ namespace RENVOBEX
             }
             else
             {
-                // Versions are compared as strings for equality, so any value other than "2.0"
-                // opens the update window.
-                if ("2.0" == latest_ver_value)
+                // Versions are compared as strings for equality, so any value other than
+                // App.AppVersion opens the update window.
+                if (App.AppVersion == latest_ver_value)
                 {
                     return;
                 }
                 else
                 {
                     UpdateWindow UpdWnd = new UpdateWindow();
-                    UpdWnd.tbUpdateRENVOBEXCurVer.Text = "2.0";
+                    UpdWnd.tbUpdateRENVOBEXCurVer.Text = App.AppVersion;
                     UpdWnd.tbUpdateRENVOBEXLatestVer.Text = latest_ver_value;
-                    UpdWnd.tbUpdateTorVersion.Text = "0.2.2.39";
+                    UpdWnd.tbUpdateTorVersion.Text = App.TorVersion;
                     // "obsolete" marks the update as required and colours the versions red; any
                     // other status makes it optional.
                     if (TorUptodateStatus == "obsolete")
@@ -3976,7 +3976,7 @@ namespace RENVOBEX
 
             TrueIP = Tor.GetCurrentIP();
             title.Append("Mask Surf Everything ");
-            title.Append("2.0");
+            title.Append(App.AppVersion);
             if (!String.IsNullOrWhiteSpace(TrueIP))
             {
                 title.Append("   ");
